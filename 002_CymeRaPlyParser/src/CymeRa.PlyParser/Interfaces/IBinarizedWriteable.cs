@@ -1,0 +1,7 @@
+namespace CymeRa.PlyParser.Interfaces
+{
+    public interface IBinarizedWriteable
+    {
+        bool Write(BinaryWriter writer);
+    }
+}

@@ -1,0 +1,7 @@
+namespace CymeRa.PlyParser.Interfaces
+{
+    public interface IErrorOutput
+    {
+        string GetError();
+    }
+}

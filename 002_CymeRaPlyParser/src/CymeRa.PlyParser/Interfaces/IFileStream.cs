@@ -1,0 +1,7 @@
+namespace CymeRa.PlyParser.Interfaces
+{
+    public interface IFileStream
+    {
+        bool Read(FileStream fileStream);
+    }
+}

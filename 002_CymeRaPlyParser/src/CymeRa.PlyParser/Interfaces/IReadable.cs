@@ -1,0 +1,7 @@
+namespace CymeRa.PlyParser.Interfaces
+{
+    public interface IStreamReader
+    {
+        bool Read(StreamReader reader);
+    }
+}

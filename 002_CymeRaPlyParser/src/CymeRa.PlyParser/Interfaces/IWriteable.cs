@@ -1,0 +1,7 @@
+namespace CymeRa.PlyParser.Interfaces
+{
+    public interface IStreamWriter
+    {
+        bool Write(StreamWriter writer);
+    }
+}

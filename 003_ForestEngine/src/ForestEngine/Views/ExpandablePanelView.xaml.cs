@@ -1,0 +1,43 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using ForestEngine.ViewModels;
+using CymeRa.WpfTools;
+
+namespace ForestEngine.Views {
+	/// <summary>
+	/// Interaction logic for ExpandablePanelView.xaml
+	/// </summary>
+	public partial class ExpandablePanelView : UserControl {
+		public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
+			nameof(Title),
+			typeof(string),
+			typeof(ExpandablePanelView),
+			new FrameworkPropertyMetadata(string.Empty,
+				FrameworkPropertyMetadataOptions.AffectsRender,
+				TitlePropertyChanged));
+
+		public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+
+		public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
+			nameof(Command), typeof(ICommand), typeof(ExpandablePanelView));
+
+		public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
+
+		public ExpandablePanelView() {
+			InitializeComponent();
+		}
+
+		private static void TitlePropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e) {
+			if (source is not ExpandablePanelView projectionsControl) {
+				return;
+			}
+
+			var title = (string)e.NewValue;
+
+			if (projectionsControl.DataContext is ExpandablePanelViewModel viewModel) {
+				viewModel.Title = title;
+			}
+		}
+	}
+}

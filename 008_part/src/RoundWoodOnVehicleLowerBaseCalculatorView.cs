@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace ForestEngine.Settings.Views;
+
+public partial class RoundWoodOnVehicleLowerBaseCalculatorView : UserControl
+{
+    public RoundWoodOnVehicleLowerBaseCalculatorView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ForestEngine.Settings.Views
+{
+    public partial class RoundWoodOnVehicleStackSplitterView : UserControl 
+    {
+        public RoundWoodOnVehicleStackSplitterView()
+        {
+            InitializeComponent();
+        }
+    }
+}

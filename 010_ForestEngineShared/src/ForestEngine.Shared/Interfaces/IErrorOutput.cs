@@ -1,0 +1,6 @@
+namespace ForestEngine.Shared.Interfaces;
+
+public interface IErrorOutput
+{
+    string GetError();
+}

@@ -1,0 +1,12 @@
+namespace ForestEngine.Shared.Models
+{
+    /// <summary>
+    /// Axis enumeration
+    /// </summary>
+    public enum Axis
+    {
+        X,
+        Y,
+        Z,
+    }
+}

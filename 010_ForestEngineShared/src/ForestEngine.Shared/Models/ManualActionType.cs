@@ -1,0 +1,10 @@
+namespace ForestEngine.Shared.Models;
+
+public enum ManualActionType
+{
+    None,
+    AddStack,
+    RemoveStack,
+    EditLength,
+    EditLowerBase,
+}

@@ -1,0 +1,9 @@
+namespace ForestEngine.Shared.Models
+{
+    public enum MarkerDirection
+    {
+        None,
+        Left,
+        Right
+    }
+}

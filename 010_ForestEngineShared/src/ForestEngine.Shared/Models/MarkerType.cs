@@ -1,0 +1,9 @@
+namespace ForestEngine.Shared.Models
+{
+    public enum MarkerType
+    {
+        None,
+        StackSeparator,
+        LowerBase
+    }
+}

@@ -1,0 +1,8 @@
+namespace ForestEngine.Shared.Models
+{
+    public enum MeasurementMode
+    {
+        RoundWoodOnVehicle,
+        ChipsWoodOnVehicle,
+    }
+}

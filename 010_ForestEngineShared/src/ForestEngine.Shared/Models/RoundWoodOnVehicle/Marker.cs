@@ -1,0 +1,6 @@
+namespace ForestEngine.Shared.Models.RoundWoodOnVehicle;
+
+public class Marker(double x)
+{
+    public double X = x;
+}

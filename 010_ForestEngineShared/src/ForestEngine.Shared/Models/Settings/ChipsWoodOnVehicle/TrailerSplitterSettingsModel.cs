@@ -1,0 +1,28 @@
+namespace ForestEngine.Shared.Models.Settings.ChipsWoodOnVehicle
+{
+    public class TrailerSplitterSettingsModel : SplitterSettingsModel
+    {
+        public int MinTrailerLength
+        {
+            get { return _minTrailerLength; }
+            set {
+                _minTrailerLength = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public new object Clone()
+        {
+            var model = new TrailerSplitterSettingsModel()
+            {
+                SplitHistogramType = this.SplitHistogramType,
+                SplitHeightRatio = this.SplitHeightRatio,
+                SplitSmoother = this.SplitSmoother
+            };
+            model.MinTrailerLength = MinTrailerLength;
+            return model;
+        }
+
+        private int _minTrailerLength = 1000;
+    }
+}

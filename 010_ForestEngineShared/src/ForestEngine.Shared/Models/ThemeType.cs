@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace ForestEngine.Shared.Models
+{
+    public enum ThemeType
+    {
+        [Description("Light")]
+        Light,
+
+        [Description("Dark")]
+        Dark
+    }
+}
