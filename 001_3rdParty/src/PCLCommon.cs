@@ -1,4 +1,4 @@
-using PCLToolsData;
+using static PCLToolsCSharp.PCLToolsData;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -15,7 +15,7 @@ namespace CymeRa.Math
         doubles.Add((double)item);
       return GetMedian(doubles);
     }
-    public static double? GetMedian(IEnumerable<float> series)
+    public static double? GetMedian(this IEnumerable<float> series)
     {
       List<double> doubles = new List<double>();
       foreach (var item in series)
@@ -49,7 +49,7 @@ namespace CymeRa.Math
       return result;
     }
 
-    public static List<float> ApplyStatisticalFilter(IEnumerable<float> series, float multiplier = 1, bool returnIndexes = false)
+    public static List<float> ApplyStatisticalFilter(this IEnumerable<float> series, float multiplier = 1, bool returnIndexes = false)
     {
       List<float> result = new List<float>();
       if (series.Any())

@@ -5,12 +5,18 @@ namespace ForestEngine.Shared.Models
     public enum HistogramType
     {
         [Description("Point Count")]
-        PointCount,
+        PointNumber,
 
         [Description("Convex Perimeter")]
         ConvexPerimeter,
 
         [Description("Point Density")]
-        PointDensity
+        PointDensity,
+
+        [Description("Mass Sum")]
+        MassSum,
+
+        [Description("Bad Pieces")]
+        BadPieces
     }
 }

@@ -10,7 +10,7 @@ namespace ForestEngine.Shared.Models
 {
     public static class SharedGeometry
     {
-        public static Range2Model GetBoundingBox(IEnumerable<Vector2> vertices)
+        public static Range2Model GetBoundingBox(this IEnumerable<Vector2> vertices)
         {
             var bound = new Range2Model();
             if (vertices.Any() is false)
@@ -35,7 +35,7 @@ namespace ForestEngine.Shared.Models
             bound.Max = new Vector2(maxX, maxY);
             return bound;
         }
-        public static Range3Model GetBoundingBox(IEnumerable<Vector3> vertices)
+        public static Range3Model GetBoundingBox(this IEnumerable<Vector3> vertices)
         {
             var bound = new Range3Model();
             if (vertices.Any() is false)
@@ -65,7 +65,7 @@ namespace ForestEngine.Shared.Models
             bound.Max = new Vector3(maxX, maxY, maxZ);
             return bound;
         }
-        public static Range3Model GetBoundingBox(IEnumerable<ColoredVector3> vertices)
+        public static Range3Model GetBoundingBox(this IEnumerable<ColoredVector3> vertices)
         {
             var bound = new Range3Model();
             if (vertices.Any() is false)
@@ -290,7 +290,7 @@ namespace ForestEngine.Shared.Models
         }
 
 
-        public static HistogramModel GetPointNumberHistogram(List<Vector3> vertices, Axis histogramAxis, float stepThreshold = 0)
+        public static HistogramModel GetPointNumberHistogram(this List<Vector3> vertices, Axis histogramAxis, float stepThreshold = 0)
         {
             var histogram = new HistogramModel();
             var v = vertices;

@@ -54,5 +54,11 @@ namespace ForestEngine.Shared.Models.Settings.ChipsWoodOnVehicle
             };
         }
         #endregion
+
+        #region Private Data
+
+        private PreProcessingSettingsModel _preProcessingSettings;
+
+        #endregion
     }
 }

@@ -1,6 +1,6 @@
 namespace ForestEngine.Shared.Models.Settings.RoundWoodOnVehicle
 {
-    public class RailRecognizerSettingsModel
+    public partial class RailRecognizerSettingsModel
     {
         public bool SaveMinOffsetHistogram { get; set; }
         public bool SaveMaxOffsetHistogram { get; set; }

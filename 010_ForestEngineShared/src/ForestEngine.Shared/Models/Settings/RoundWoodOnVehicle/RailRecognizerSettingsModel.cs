@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace ForestEngine.Shared.Models.Settings.RoundWoodOnVehicle
 {
-    public class RailRecognizerSettingsModel : INotifyPropertyChanged, ICloneable
+    public partial class RailRecognizerSettingsModel : INotifyPropertyChanged, ICloneable
     {
         #region Public events
 

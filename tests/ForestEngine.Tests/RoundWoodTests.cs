@@ -1,0 +1,119 @@
+using System.Numerics;
+using ForestEngine.Shared.Models;
+using ForestEngine.Shared.Models.RoundWoodOnVehicle;
+using ForestEngine.Shared.Models.Settings.RoundWoodOnVehicle;
+using ForestEngine.Shared.Services.RoundWoodOnVehicle;
+
+namespace ForestEngine.Tests;
+
+// Synthetic truck clouds in cm, as the program has them after normalisation:
+// X across the truck (centred), Y up from the lowest point, Z along the truck.
+public class RoundWoodTests
+{
+    internal static readonly (int Min, int Max)[] Stacks = [(230, 629), (660, 1059), (1090, 1489)];
+
+    // Side faces of a stack of logs at x = ±120 from its bed (y 150) up to 300, its ragged top at y 300.
+    internal static void AddStack(List<Vector3> cloud, int zMin, int zMax, float step = 1)
+    {
+        for (var z = (float)zMin; z <= zMax; z += step)
+        {
+            for (var x = -120; x <= 120; x += 10 - (int)z % 5) cloud.Add(new Vector3(x, 300, z));
+            for (var y = 150; y < 300; y += 5)
+            {
+                cloud.Add(new Vector3(-120, y, z));
+                cloud.Add(new Vector3(120, y, z));
+            }
+            cloud.Add(new Vector3(-120, 125, z)); // side beams of the bed
+            cloud.Add(new Vector3(120, 125, z));
+        }
+    }
+
+    // Cabin (z 0..199) and three stacks of 4 m, stakes in the 30 cm gaps between them, the frame at y 100.
+    internal static List<Vector3> Truck()
+    {
+        var cloud = new List<Vector3>();
+        for (var z = 0; z < 1490; z++)
+        {
+            for (var x = -120; x <= 120; x += 20) cloud.Add(new Vector3(x, 100, z));
+            if (z < 200)
+            {
+                for (var x = -120; x <= 120; x += 10) cloud.Add(new Vector3(x, 280, z));
+                for (var y = 110; y < 280; y += 5)
+                {
+                    cloud.Add(new Vector3(-120, y, z));
+                    cloud.Add(new Vector3(120, y, z));
+                }
+            }
+            else if (!Stacks.Any(s => s.Min <= z && z <= s.Max))
+            {
+                for (var y = 110; y <= 300; y += 10)
+                {
+                    cloud.Add(new Vector3(-125, y, z));
+                    cloud.Add(new Vector3(125, y, z));
+                }
+            }
+        }
+        foreach (var (min, max) in Stacks) AddStack(cloud, min, max);
+        return cloud;
+    }
+
+    [Fact]
+    public void StackSplitterFindsTheThreeStacksBehindTheCabin()
+    {
+        var splitter = new StackSplitter(new StackSplitterSettingsModel { SplitHistogramType = HistogramType.PointNumber });
+
+        splitter.Split(Truck(), out var output);
+
+        Assert.True(output.StackRanges[0].IsCabin);
+        var stacks = output.StackRanges.Where(r => !r.IsCabin).ToList();
+        Assert.Equal(3, stacks.Count);
+        for (var i = 0; i < 3; i++)
+        {
+            Assert.InRange(stacks[i].Min, Stacks[i].Min - 30, Stacks[i].Min + 1);
+            Assert.InRange(stacks[i].Max, Stacks[i].Max - 1, Stacks[i].Max + 30);
+        }
+    }
+
+    [Fact]
+    public void StackSplitterOnAnEmptyCloudFindsNothing()
+    {
+        var splitter = new StackSplitter(new StackSplitterSettingsModel());
+
+        Assert.True(splitter.Split([], out var output));
+        Assert.Empty(output.StackRanges);
+    }
+
+    [Fact]
+    public void LowerBaseCalculatorFindsTheBedOfAStack()
+    {
+        var stack = new List<Vector3>();
+        AddStack(stack, 0, 399);
+
+        new LowerBaseCalculator(new LowerBaseCalculatorSettingsModel()).Calculate(stack, out var output);
+
+        Assert.Equal(150, output.Value, 0.5);
+    }
+
+    [Fact]
+    public void RailRecognizerFindsTheStakesOnBothSides()
+    {
+        var stack = new List<Vector3>();
+        for (var z = 0; z < 400; z++)
+        {
+            var stake = z % 200 < 10; // stakes at z 0..9 and 200..209, leaning outwards
+            for (var x = -120; x <= 120; x += 10) stack.Add(new Vector3(x, 300, z));
+            for (var y = 150; y < 300; y++)
+            {
+                var side = stake ? 125 + (y - 150) * 0.1f : 120 + 3 * MathF.Sin(y * 0.7f + z); // logs' ends: ragged
+                stack.Add(new Vector3(-side, y, z));
+                stack.Add(new Vector3(side, y, z));
+            }
+        }
+
+        new RailRecognizer(new RailRecognizerSettingsModel()).Recognize(stack, out var output);
+
+        Assert.Equal(2, output.MinSideBounds.Count);
+        Assert.Equal(2, output.MaxSideBounds.Count);
+        Assert.All(output.MinSideBounds.Concat(output.MaxSideBounds), b => Assert.True(b.Min.Z % 200 < 10 && b.Max.Z % 200 < 10));
+    }
+}
