@@ -9,7 +9,7 @@ namespace ForestEngine.Settings.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var param = (DisplayedProjectionsMode)value;
-            var parsedParameter = (int)DisplayedProjectionsMode.Single;
+            var parsedParameter = (int)DisplayedProjectionsMode.Left;
             if (int.TryParse((string)parameter, out var p))
             {
                 parsedParameter = p;
@@ -28,11 +28,11 @@ namespace ForestEngine.Settings.Converters
             DisplayedProjectionsMode display = DisplayedProjectionsMode.Both;
             if (parsedParameter == 0 & param)
             {
-                display = DisplayedProjectionsMode.Single;
+                display = DisplayedProjectionsMode.Left;
             }
             else if(parsedParameter == 1 & param)
             {
-                display = DisplayedProjectionsMode.Double;
+                display = DisplayedProjectionsMode.Right;
             }
             return display;
         }
