@@ -8,7 +8,7 @@ namespace ForestEngine.Tests;
 public class ImageTests
 {
     [Fact]
-    public void Pc2ImageModelDrawsTheSideViewOfTheCloudAtItsSize()
+    public void Pc2ImageModelDrawsTheSmoothedSideViewOfTheCloudAtItsSize()
     {
         var cloud = new List<ColoredVector3>();
         foreach (var (min, max) in RoundWoodTests.Stacks)
@@ -17,7 +17,7 @@ public class ImageTests
             RoundWoodTests.AddStack(stack, min, max);
             cloud.AddRange(stack.Select(v => new ColoredVector3 { Vector = v, Color = Color.Red }));
         }
-        var model = new Pc2ImageModel(new Pc2ImageSettingsModel { SelectedLayoutFlags = SelectedLayout.Left, InversedLayoutFlags = InversedLayout.None });
+        var model = new Pc2ImageModel(new Pc2ImageSettingsModel { SelectedLayoutFlags = SelectedLayout.Left, InversedLayoutFlags = InversedLayout.None, SmoothDepthGradient = true }); // as the program draws a PLY cloud
 
         model.Convert(cloud, out var output);
 

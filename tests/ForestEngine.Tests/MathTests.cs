@@ -67,4 +67,23 @@ public class MathTests
         var angles = result.Select(p => (System.Math.Atan2(p.X, -p.Y) * 180 / System.Math.PI + 360) % 360).ToList();
         Assert.Equal(angles.Order(), angles);
     }
+
+    [Fact]
+    public void ContourStorageReadsTheContoursOfAnLmcFile()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lmc");
+        File.WriteAllText(path, "0 1 2\n3.5 4 5\n\n6 7 -8.25\n");
+        var storage = new ContourStorage(1, 0, "");
+        try
+        {
+            storage.ReadContoursFromFile(path);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+
+        Assert.Equal(new[] { new[] { (0d, 1d, 2d), (3.5, 4d, 5d) }, new[] { (6d, 7d, -8.25) } },
+            storage.Data.Select(c => c.Select(p => (p.X, p.Y, p.Z)).ToArray()));
+    }
 }

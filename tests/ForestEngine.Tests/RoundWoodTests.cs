@@ -3,6 +3,8 @@ using ForestEngine.Shared.Models;
 using ForestEngine.Shared.Models.RoundWoodOnVehicle;
 using ForestEngine.Shared.Models.Settings.RoundWoodOnVehicle;
 using ForestEngine.Shared.Services.RoundWoodOnVehicle;
+using PCLToolsCSharp;
+using static PCLToolsCSharp.PCLToolsData;
 
 namespace ForestEngine.Tests;
 
@@ -57,10 +59,12 @@ public class RoundWoodTests
         return cloud;
     }
 
-    [Fact]
-    public void StackSplitterFindsTheThreeStacksBehindTheCabin()
+    [Theory]
+    [InlineData(HistogramType.PointNumber)]
+    [InlineData(HistogramType.MassSum)] // the type the program starts with
+    public void StackSplitterFindsTheThreeStacksBehindTheCabin(HistogramType histogramType)
     {
-        var splitter = new StackSplitter(new StackSplitterSettingsModel { SplitHistogramType = HistogramType.PointNumber });
+        var splitter = new StackSplitter(new StackSplitterSettingsModel { SplitHistogramType = histogramType });
 
         splitter.Split(Truck(), out var output);
 
@@ -81,6 +85,19 @@ public class RoundWoodTests
 
         Assert.True(splitter.Split([], out var output));
         Assert.Empty(output.StackRanges);
+    }
+
+    [Fact]
+    public void StatisticalOutlierFilterRemovesAFarPoint()
+    {
+        var plane = Enumerable.Range(0, 400).Select(i => new point_info { x = i % 20, y = i / 20, z = 0 });
+        var input = plane.Append(new point_info { x = 1000, y = 1000, z = 1000 }).ToList();
+        var output = new List<point_info>();
+
+        Assert.True(PCLFiltering.SetStatisticalOutlierFilteringInfo(new statisticaloutlier_filtering_info { neighbours_number = 8, deviation_threshold = 1 }));
+        Assert.True(PCLFiltering.StatisticalOutlierFiltering(input, ref output));
+
+        Assert.Equal(plane, output);
     }
 
     [Fact]
@@ -105,8 +122,9 @@ public class RoundWoodTests
             for (var y = 150; y < 300; y++)
             {
                 var side = stake ? 125 + (y - 150) * 0.1f : 120 + 3 * MathF.Sin(y * 0.7f + z); // logs' ends: ragged
-                stack.Add(new Vector3(-side, y, z));
-                stack.Add(new Vector3(side, y, z));
+                var zOffGrid = z + y % 3 * 0.01f; // the points of a scan line are not all at one z
+                stack.Add(new Vector3(-side, y, zOffGrid));
+                stack.Add(new Vector3(side, y, zOffGrid));
             }
         }
 

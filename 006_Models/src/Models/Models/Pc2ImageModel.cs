@@ -242,7 +242,7 @@ public class Pc2ImageModel
                             }
                             else
                             {
-                                c = rightDepthColors[key1];
+                                if (rightDepthColors.TryGetValue(key1, out var vertexColor)) c = vertexColor;
                             }
                         }
 
@@ -288,7 +288,7 @@ public class Pc2ImageModel
                             }
                             else
                             {
-                                c = topDepthColors[key2];
+                                if (topDepthColors.TryGetValue(key2, out var vertexColor)) c = vertexColor;
                             }
                         }
 
@@ -334,7 +334,7 @@ public class Pc2ImageModel
                             }
                             else // use vertex color
                             {
-                                c = leftDepthColors[key0];
+                                if (leftDepthColors.TryGetValue(key0, out var vertexColor)) c = vertexColor;
                             }
                         }
 

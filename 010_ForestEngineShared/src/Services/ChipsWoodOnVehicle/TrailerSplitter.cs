@@ -54,7 +54,7 @@ public class TrailerSplitter
         output.Ranges = new List<RangeModel>();
 
         HistogramModel? splitHistogram = null;
-        if (_settings.SplitHistogramType == HistogramType.PointNumber)
+        if (_settings.SplitHistogramType == HistogramType.PointNumber || _settings.SplitHistogramType == HistogramType.MassSum)
         {
             splitHistogram = GetPointNumberHistogram(cutPointClout, Axis.Z);
         }

@@ -64,7 +64,7 @@ public class StackSplitter
       HistogramModel? histogram = null;
 
       // pointnumber
-      if (_settings.SplitHistogramType == HistogramType.PointNumber)
+      if (_settings.SplitHistogramType == HistogramType.PointNumber || _settings.SplitHistogramType == HistogramType.MassSum)
       {
          histogram = SharedGeometry.GetPointNumberHistogram(cutPointCloud, Axis.Z);
       }

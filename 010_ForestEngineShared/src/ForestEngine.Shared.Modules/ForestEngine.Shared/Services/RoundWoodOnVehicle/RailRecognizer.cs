@@ -128,7 +128,7 @@ namespace ForestEngine.Shared.Services.RoundWoodOnVehicle
                             }
                         }
                         int key = (int)(Math.Round(maxZ, 1) * 10);
-                        rSquareds.Add(key, rSquared);
+                        rSquareds[key] = rSquared;
                         sidePoints = new Dictionary<int, Vector2>();
                     }
                     first = false;
