@@ -5,7 +5,7 @@ namespace ForestEngine.Models;
 
 public class Options
 {
-    [Option('m', "mode", Default = MeasurementMode.RoundWood,
+    [Option('m', "mode", Default = MeasurementMode.RoundWoodOnVehicle,
         Required = true, HelpText = "Set measurement mode.")]
     public MeasurementMode MeasurementMode { get; set; }
 

@@ -8,7 +8,7 @@ using ForestEngine.Shared.Services.RoundWoodOnVehicle;
 using ForestEngine.Views;
 using NLog;
 using PCLToolsCSharp;
-using PCLToolsCSharp.PCLToolsData;
+using static PCLToolsCSharp.PCLToolsData;
 using CymeRa.Math;
 using CymeRa.Math.Contours;
 using CymeRa.Math.Geometry;
@@ -583,7 +583,7 @@ namespace ForestEngine.ViewModels
                 foreach (StackRangeModel stackRange in stackRanges)
                 {
                     List<Vector3> segment = SharedGeometry.GetVerticeSegmentByRange(vertices, stackRange);
-                    lowerBaseCalculator.Calculate(segment, ref resultModel);
+                    lowerBaseCalculator.Calculate(segment, out resultModel);
                     lowerBaseResults.Add(resultModel);
                 }
             }
@@ -1093,12 +1093,12 @@ namespace ForestEngine.ViewModels
 
             Pc2ImageModel cloud2Image0 = new Pc2ImageModel(new Pc2ImageSettingsModel
             {
-                SelectedLayoutFlags = SelectedLayout.LeftSide,
+                SelectedLayoutFlags = SelectedLayout.Left,
                 InversedLayoutFlags = InversedLayout.None,
                 UseDepthGradient = _useDepthGradient,
                 BackgroundColor = Color.Black,
-                DepthGradientType = DepthGradientType.InvertedGreyscale,
-                DepthGradientStyle = DepthGradientStyle.OnePoint,
+                DepthGradientType = DepthGradientType.Linear,
+                DepthGradientStyle = DepthGradientStyle.Grayscale,
                 SmoothDepthGradient = true,
             });
             cloud2Image0.Convert(_initialVertices, out Pc2ImageOutputModel leftPc2ImageData);
@@ -1106,12 +1106,12 @@ namespace ForestEngine.ViewModels
 
             Pc2ImageModel cloud2Image1 = new Pc2ImageModel(new Pc2ImageSettingsModel
             {
-                SelectedLayoutFlags = SelectedLayout.RightSide,
+                SelectedLayoutFlags = SelectedLayout.Right,
                 InversedLayoutFlags = InversedLayout.None,
                 UseDepthGradient = _useDepthGradient,
                 BackgroundColor = Color.Black,
-                DepthGradientType = DepthGradientType.InvertedGreyscale,
-                DepthGradientStyle = DepthGradientStyle.OnePoint,
+                DepthGradientType = DepthGradientType.Linear,
+                DepthGradientStyle = DepthGradientStyle.Grayscale,
                 SmoothDepthGradient = true,
             });
             cloud2Image1.Convert(_initialVertices, out Pc2ImageOutputModel rightPc2ImageData);

@@ -22,7 +22,7 @@ namespace ForestEngine.ViewModels
 		#region Private Fields
 
 		System.Windows.Media.Color _backgroundColor = System.Windows.Media.Colors.Gainsboro;
-		System.Windows.Media.Color _sourceColor = App.ThemeType == ThemeType.DARK ? System.Windows.Media.Colors.Black : System.Windows.Media.Colors.White;
+		System.Windows.Media.Color _sourceColor = App.ThemeType == ThemeType.Dark ? System.Windows.Media.Colors.Black : System.Windows.Media.Colors.White;
 		int _sourcePointSize = 2;
 		System.Windows.Media.Color _measureTextColor = System.Windows.Media.Colors.Green;
 

@@ -237,13 +237,13 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
             {
                 if (_processResult != null && _processResult.ManualActions != null)
                 {
-                    if (_selectedMarkerType == MarkerType.Edge && _processResult.ManualActions.FirstOrDefault(a => a.StackIndex == _capturedMarkerStackIndex && a.ActionType == ManualActionType.MoveEdge) == null)
+                    if (_selectedMarkerType == MarkerType.StackSeparator && _processResult.ManualActions.FirstOrDefault(a => a.StackIndex == _capturedMarkerStackIndex && a.ActionType == ManualActionType.EditLength) == null)
                     {
-                        _processResult.ManualActions.Add(new ManualAction { StackIndex = _capturedMarkerStackIndex, ActionType = ManualActionType.MoveEdge });
+                        _processResult.ManualActions.Add(new ManualAction { StackIndex = _capturedMarkerStackIndex, ActionType = ManualActionType.EditLength });
                     }
-                    else if (_selectedMarkerType == MarkerType.Bottom && _processResult.ManualActions.FirstOrDefault(a => a.StackIndex == _capturedMarkerStackIndex && a.ActionType == ManualActionType.MoveBottom) == null)
+                    else if (_selectedMarkerType == MarkerType.LowerBase && _processResult.ManualActions.FirstOrDefault(a => a.StackIndex == _capturedMarkerStackIndex && a.ActionType == ManualActionType.EditLowerBase) == null)
                     {
-                        _processResult.ManualActions.Add(new ManualAction { StackIndex = _capturedMarkerStackIndex, ActionType = ManualActionType.MoveBottom });
+                        _processResult.ManualActions.Add(new ManualAction { StackIndex = _capturedMarkerStackIndex, ActionType = ManualActionType.EditLowerBase });
                     }
                 }
                 _selectedMarkerCaptured = false;
@@ -351,7 +351,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
             }
 
             _processResult.Stacks.RemoveAt(_capturedMarkerStackIndex);
-            _processResult.ManualActions.Add(new ManualAction { StackIndex = _capturedMarkerStackIndex, ActionType = ManualActionType.DeleteStack });
+            _processResult.ManualActions.Add(new ManualAction { StackIndex = _capturedMarkerStackIndex, ActionType = ManualActionType.RemoveStack });
             UpdateImage();
         }, (p) => CapturedMarkerStackIndex >= 0
     );
@@ -523,7 +523,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
 
         var imgWidth = pc2ImageData.Image.Width;
         var railsCount = 1;
-        if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Front) && pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left))
+        if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right) && pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left))
         {
             railsCount = 2;
         }
@@ -540,14 +540,14 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
         using var selectedSeparatorPaint = CreateFillPaint(stylesSettings.ActiveSeparatorColor);
 
         var yOffset = 0;
-        if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Front))
+        if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right))
         {
             var frontRails = _processResult.Rails.Where(r => r.Tag > 0);
             foreach (var rail in frontRails)
             {
                 var range = rail.Range;
                 var rY = pc2ImageData.LeftRightViewHeight - range.Max.Y + yOffset;
-                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.Front))
+                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.RightV))
                 {
                     rY = range.Min.Y + yOffset;
                 }
@@ -566,7 +566,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
             {
                 var range = rail.Range;
                 var rY = pc2ImageData.LeftRightViewHeight - range.Max.Y + yOffset;
-                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.Left))
+                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.LeftV))
                 {
                     rY = range.Min.Y + yOffset;
                 }
@@ -586,7 +586,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
                 {
                     paint = oddSeparatorPaint;
                 }
-                if (selectedMarkerStackIndex == stackIndex && selectedMarkerType == MarkerType.Edge && selectedMarkerDirection == stackMarkerDirection)
+                if (selectedMarkerStackIndex == stackIndex && selectedMarkerType == MarkerType.StackSeparator && selectedMarkerDirection == stackMarkerDirection)
                 {
                     paint = selectedSeparatorPaint;
                 }
@@ -606,12 +606,12 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
             if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left))
             {
                 var paint = lowerBasePaint;
-                if (selectedMarkerStackIndex == markerIndex && selectedMarkerType == MarkerType.Bottom && selectedMarkerDirection == MarkerDirection.Left)
+                if (selectedMarkerStackIndex == markerIndex && selectedMarkerType == MarkerType.LowerBase && selectedMarkerDirection == MarkerDirection.Left)
                 {
                     paint = selectedSeparatorPaint;
                 }
                 var yCoord = imgHeight - stack.LowerBaseLevel - stylesSettings.SeparatorWidth / 2.0f;
-                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.Left))
+                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.LeftV))
                 {
                     yCoord = imgHeight - pc2ImageData.LeftRightViewHeight + stack.LowerBaseLevel - stylesSettings.SeparatorWidth / 2.0f;
                 }
@@ -622,15 +622,15 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
                     cnv.DrawOval(rect, paint);
                 }
             }
-            if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Front))
+            if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right))
             {
                 var paint = lowerBasePaint;
-                if (selectedMarkerStackIndex == markerIndex && selectedMarkerType == MarkerType.Bottom && selectedMarkerDirection == MarkerDirection.Right)
+                if (selectedMarkerStackIndex == markerIndex && selectedMarkerType == MarkerType.LowerBase && selectedMarkerDirection == MarkerDirection.Right)
                 {
                     paint = selectedSeparatorPaint;
                 }
                 var yCoord = pc2ImageData.LeftRightViewHeight - stack.LowerBaseLevel - stylesSettings.SeparatorWidth / 2.0f;
-                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.Front))
+                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.RightV))
                 {
                     yCoord = stack.LowerBaseLevel - stylesSettings.SeparatorWidth / 2.0f;
                 }
@@ -708,7 +708,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
         if (_selectedMarkerCaptured)
         {
             var stack = _processResult.Stacks[_capturedMarkerStackIndex];
-            if (_selectedMarkerType == MarkerType.Edge)
+            if (_selectedMarkerType == MarkerType.StackSeparator)
             {
                 if (_selectedMarkerDirection == MarkerDirection.Left && mousePosition.X <= stack.Range.Max && mousePosition.X >= 0)
                 {
@@ -719,7 +719,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
                     stack.Range = new RangeModel { Min = stack.Range.Min, Max = mousePosition.X };
                 }
             }
-            else if (_selectedMarkerType == MarkerType.Bottom)
+            else if (_selectedMarkerType == MarkerType.LowerBase)
             {
                 if (_selectedMarkerDirection == MarkerDirection.Left && 
                     mousePosition.Y >= pc2ImageData.Image.Height - pc2ImageData.LeftRightViewHeight && 
@@ -727,7 +727,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
                     pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left))
                 {
                     var subLevel = pc2ImageData.Image.Height - mousePosition.Y;
-                    if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.Left))
+                    if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.LeftV))
                     {
                         subLevel = pc2ImageData.LeftRightViewHeight - pc2ImageData.Image.Height + mousePosition.Y;
                     }
@@ -736,10 +736,10 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
                 if (_selectedMarkerDirection == MarkerDirection.Right && 
                     mousePosition.Y >= 0 && 
                     mousePosition.Y <= pc2ImageData.LeftRightViewHeight &&
-                    pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Front))
+                    pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right))
                 {
                     var subLevel = pc2ImageData.LeftRightViewHeight - mousePosition.Y;
-                    if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.Front))
+                    if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.RightV))
                     {
                         subLevel = mousePosition.Y;
                     }
@@ -764,7 +764,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
             {
                 isCatched = true;
                 CapturedMarkerStackIndex = markerIndex;
-                _selectedMarkerType = MarkerType.Edge;
+                _selectedMarkerType = MarkerType.StackSeparator;
                 _selectedMarkerDirection = MarkerDirection.Left;
                 break;
             }
@@ -772,16 +772,16 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
             {
                 isCatched = true;
                 CapturedMarkerStackIndex = markerIndex;
-                _selectedMarkerType = MarkerType.Edge;
+                _selectedMarkerType = MarkerType.StackSeparator;
                 _selectedMarkerDirection = MarkerDirection.Right;
                 break;
             }
 
             // check lower base marker collision
-            if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Front))
+            if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right))
             {
                 var markerYCoord = pc2ImageData.LeftRightViewHeight - stack.LowerBaseLevel;
-                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.Front))
+                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.RightV))
                 {
                     markerYCoord = stack.LowerBaseLevel;
                 }
@@ -790,7 +790,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
                 {
                     isCatched = true;
                     CapturedMarkerStackIndex = markerIndex;
-                    _selectedMarkerType = MarkerType.Bottom;
+                    _selectedMarkerType = MarkerType.LowerBase;
                     _selectedMarkerDirection = MarkerDirection.Right;
                     break;
                 }
@@ -799,7 +799,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
             if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left))
             {
                 var markerYCoord = pc2ImageData.Image.Height - stack.LowerBaseLevel;
-                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.Left))
+                if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.LeftV))
                 {
                     markerYCoord = pc2ImageData.Image.Height - pc2ImageData.LeftRightViewHeight + stack.LowerBaseLevel;
                 }
@@ -808,7 +808,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
                 {
                     isCatched = true;
                     CapturedMarkerStackIndex = markerIndex;
-                    _selectedMarkerType = MarkerType.Bottom;
+                    _selectedMarkerType = MarkerType.LowerBase;
                     _selectedMarkerDirection = MarkerDirection.Left;
                     break;
                 }

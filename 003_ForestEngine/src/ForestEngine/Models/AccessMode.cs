@@ -1,0 +1,8 @@
+namespace ForestEngine.Models;
+
+public enum AccessMode
+{
+    Edit,
+    View,
+    Auto
+}
