@@ -453,6 +453,7 @@ namespace ForestEngine.ViewModels
         public void StartConsole(string dir)
         {
             ProcessData(dir);
+            Save(dir);
         }
         #endregion
 
@@ -582,6 +583,9 @@ namespace ForestEngine.ViewModels
                 LowerBaseCalculatorOutputModel resultModel = default!;
                 foreach (StackRangeModel stackRange in stackRanges)
                 {
+                    if (stackRange.IsCabin)
+                        continue;
+
                     List<Vector3> segment = SharedGeometry.GetVerticeSegmentByRange(vertices, stackRange);
                     lowerBaseCalculator.Calculate(segment, out resultModel);
                     lowerBaseResults.Add(resultModel);
@@ -593,6 +597,7 @@ namespace ForestEngine.ViewModels
             int stackCounter = 0;
             Dictionary<int, List<Vector3>> stackVertices = new Dictionary<int, List<Vector3>>();
             List<RailRecognizerOutputModel> railsBounds = [];
+            RailRecognizer railRecognizer = new RailRecognizer(_settings.RailRecognizerSettings);
 
             // стэки пачки
             foreach (StackRangeModel stackRange in stackRanges)
@@ -611,7 +616,7 @@ namespace ForestEngine.ViewModels
                 List<Vector3> stackSegment = SharedGeometry.GetVerticeSegmentByRange(vertices, stackRange);
                 stackVertices.Add(stackCounter++, stackSegment);
 
-                RailRecognizerOutputModel recognizeResultModel = new RailRecognizerOutputModel();
+                railRecognizer.Recognize(stackSegment, out RailRecognizerOutputModel recognizeResultModel);
                 railsBounds.Add(recognizeResultModel);
             }
 
@@ -826,7 +831,7 @@ namespace ForestEngine.ViewModels
 
             string fileName = Path.GetFileName(plyPath);
             string filePath = Path.Combine(measureDirPath, fileName);
-            File.Copy(plyPath, filePath);
+            File.Copy(plyPath, filePath, true);
 
             if (!ProcessResult.ManualActions.Any()) return;
 
