@@ -1106,7 +1106,7 @@ namespace ForestEngine.ViewModels
                 DepthGradientStyle = DepthGradientStyle.Grayscale,
                 SmoothDepthGradient = true,
             });
-            cloud2Image0.Convert(_initialVertices, out Pc2ImageOutputModel leftPc2ImageData);
+            cloud2Image0.Convert(vertices, out Pc2ImageOutputModel leftPc2ImageData);
             _pc2ImageLeftData = leftPc2ImageData;
 
             Pc2ImageModel cloud2Image1 = new Pc2ImageModel(new Pc2ImageSettingsModel
@@ -1119,7 +1119,7 @@ namespace ForestEngine.ViewModels
                 DepthGradientStyle = DepthGradientStyle.Grayscale,
                 SmoothDepthGradient = true,
             });
-            cloud2Image1.Convert(_initialVertices, out Pc2ImageOutputModel rightPc2ImageData);
+            cloud2Image1.Convert(vertices, out Pc2ImageOutputModel rightPc2ImageData);
             _pc2ImageRightData = rightPc2ImageData;
 
             UpdateProjections();
