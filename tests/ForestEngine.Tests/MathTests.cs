@@ -51,6 +51,17 @@ public class MathTests
         Assert.Equal(300, back.X, 1e-3);
         Assert.Equal(250, back.Y, 1e-3);
         Assert.False(calibration.LoadFromFile(path));
+
+        // a projective and a correction matrix that are not identity are undone too
+        data.FOV[0].ProjectiveMatrix = new Matrix(new double[,] { { 2, 0.1, 5 }, { 0, 1.5, -3 }, { 0.0001, 0, 1 } });
+        data.CorrectionMatrix = new Matrix(new double[,] { { 0.8, -0.6, 10 }, { 0.6, 0.8, 20 }, { 0, 0, 1 } });
+        using (var fs = File.Create(path))
+            new XmlSerializer(typeof(RegionCalibrationData)).Serialize(fs, data);
+        Assert.True(calibration.LoadFromFile(path));
+        File.Delete(path);
+        back = calibration.InversedTransform(calibration.Transform(new Point2D<double>(300, 250)));
+        Assert.Equal(300, back.X, 1e-3);
+        Assert.Equal(250, back.Y, 1e-3);
     }
 
     [Fact]

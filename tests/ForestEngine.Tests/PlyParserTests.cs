@@ -46,6 +46,7 @@ public class PlyParserTests : IDisposable
     [InlineData("plx\n" + Header, 2, "Wrong signature error")]
     [InlineData("ply\nfoo\n" + Header, 2, "Неизвестная строка заголовка: foo")]
     [InlineData("ply\n" + Header, 1, "Failed to read vertex 1")]
+    [InlineData("ply\nformat ascii 1.0\nelement vertex 1\nproperty float x\nend_header\n1.5\n", 0, "Неподдерживаемый формат PLY: ascii")]
     public void RefusesBrokenFile(string head, int records, string error)
     {
         var parser = new PlyParserModel(Write(head, records));

@@ -105,10 +105,24 @@ public class RoundWoodTests
     {
         var stack = new List<Vector3>();
         AddStack(stack, 0, 399);
+        for (var z = 400; z < 440; z++) // the load's edge: only one side in the range
+            for (var y = 150; y < 180; y += 5) stack.Add(new Vector3(-120, y, z));
 
         new LowerBaseCalculator(new LowerBaseCalculatorSettingsModel()).Calculate(stack, out var output);
 
         Assert.Equal(150, output.Value, 0.5);
+        Assert.Equal(Enumerable.Range(0, 440).Select(z => (float)z), output.MinSideHistogram.Items.Select(i => i.Value.X));
+        Assert.Equal(Enumerable.Range(0, 400).Select(z => (float)z), output.MaxSideHistogram.Items.Select(i => i.Value.X));
+    }
+
+    [Fact]
+    public void ConvexPerimeterHistogramSlicesAlongXAsAlongZ()
+    {
+        var cloud = new List<Vector3>();
+        AddStack(cloud, 0, 40, 2);
+        var alongZ = SharedGeometry.GetConvexPerimeterHistogram(cloud, Axis.Z);
+        var alongX = SharedGeometry.GetConvexPerimeterHistogram(cloud.Select(v => new Vector3(v.Z, v.Y, v.X)).ToList(), Axis.X);
+        Assert.Equal(alongZ.Items.Select(i => i.Value), alongX.Items.Select(i => i.Value));
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using CymeRa.Services.Models;
 using ForestEngine.Shared.Models;
 using ForestEngine.Shared.Models.RoundWoodOnVehicle;
 using ForestEngine.Shared.Models.Settings;
+using ForestEngine.Shared.Models.Settings.RoundWoodOnVehicle;
 
 namespace ForestEngine.Tests;
 
@@ -43,6 +44,16 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
+    public void RangeMarkersInARowLoad()
+    {
+        var path = Path.Combine(_dir, "markers.xml");
+        Assert.True(XmlHelperModel<List<RangeMarker>>.SaveToFile(path, [new RangeMarker(1, 2), new RangeMarker(3, 4)]));
+        var load = Task.Run(() => XmlHelperModel<List<RangeMarker>>.LoadFromFile(path));
+        Assert.True(load.Wait(TimeSpan.FromSeconds(10)));
+        Assert.Equal(new[] { (1d, 2d), (3d, 4d) }, load.Result.Select(m => (m.Start.X, m.End.X)));
+    }
+
+    [Fact]
     public void BrokenXmlLoadsAsNull()
     {
         var path = Path.Combine(_dir, "data.xml");
@@ -62,6 +73,30 @@ public class ServicesTests : IDisposable
         var loaded = new SettingsModel();
         service.Load(ref loaded);
         Assert.Equal("300,500", loaded.RoundWoodOnVehicleSettings.StackSptitterSettings.NominalLengths);
+    }
+
+    [Fact]
+    public void CorruptSettingsFileKeepsTheCallersSettings()
+    {
+        var path = Path.Combine(_dir, "settings.xml");
+        File.WriteAllText(path, "<SettingsModel><RoundWoodOnVehicleSettings>");
+        var settings = new SettingsModel();
+        new SettingsServiceModel<SettingsModel>(path).Load(ref settings);
+        Assert.NotNull(settings);
+    }
+
+    [Fact]
+    public void ClonedSettingsKeepEveryValue()
+    {
+        var settings = new SettingsModel();
+        settings.RoundWoodOnVehicleSettings.RailRecognizerSettings.BinSize = 8;
+        settings.RoundWoodOnVehicleSettings.RailRecognizerSettings.SaveOutput = true;
+        settings.RoundWoodOnVehicleSettings.StackSptitterSettings.NominalLengths = "300";
+
+        var clone = (SettingsModel)settings.Clone();
+        Assert.Equal((8, true), (clone.RoundWoodOnVehicleSettings.RailRecognizerSettings.BinSize, clone.RoundWoodOnVehicleSettings.RailRecognizerSettings.SaveOutput));
+        SplitterSettingsModel splitter = clone.RoundWoodOnVehicleSettings.StackSptitterSettings;
+        Assert.Equal("300", Assert.IsType<StackSplitterSettingsModel>(splitter.Clone()).NominalLengths);
     }
 
     [Fact]

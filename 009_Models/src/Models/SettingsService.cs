@@ -40,7 +40,7 @@ namespace CymeRa.Services.Models
         {
             if (File.Exists(_settingsPath))
             {
-                settings = XmlHelperModel<T>.LoadFromFile(_settingsPath);
+                settings = XmlHelperModel<T>.LoadFromFile(_settingsPath) ?? settings;
             }
             else if (settings != null)
             {

@@ -32,6 +32,11 @@ namespace CymeRa.PlyParser.Models
                     return false;
                 }
                 Header = headerModel;
+                if (Header.Format != "binary_little_endian")
+                {
+                    _lastErrorText = "Неподдерживаемый формат PLY: " + Header.Format;
+                    return false;
+                }
 
                 // Обеспечиваем корректную позицию после чтения заголовка
                 var headerSize = CalculateHeaderSize(Header);

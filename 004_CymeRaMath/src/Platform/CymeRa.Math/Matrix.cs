@@ -65,6 +65,8 @@ namespace CymeRa.Math
     public Matrix(double[,] matrix)
     {
       this.m = matrix;
+      SizeY = matrix.GetLength(0);
+      SizeX = matrix.GetLength(1);
     }
     public Matrix(double[] matrix, int size) : this(matrix, size, size)
     { 

@@ -417,7 +417,7 @@ namespace ForestEngine.Shared.Models
                 {
                     tmpValuePosition = valueX;
                     vvX = valueZ;
-                    vvY = valueX;
+                    vvY = valueY;
                 }
                 else if (histogramAxis == Axis.Y)
                 {

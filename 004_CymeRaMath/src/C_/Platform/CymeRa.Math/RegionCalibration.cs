@@ -90,43 +90,60 @@ namespace CymeRa.Math
       if (_calibration == null)
         return point;
 
-      Point2D<double> pt = new Point2D<double>(point.X, point.Y);      
-      Point2D<double> allowedPoint = new Point2D<double>((pt.X - _calibration.Internal.U0) / _calibration.Internal.AU,
-                                               (pt.Y - _calibration.Internal.V0) / _calibration.Internal.AV);
-
-      double x0 = allowedPoint.X;
-      double y0 = allowedPoint.Y;
-      double x = x0;
-      double y = y0;
-      double xy, xx, yy, rr, rrrr, xy2;
-      for (int i = 32; i > 0; i--)
-      {
-        xy = x * y;
-        xx = x * x;
-        yy = y * y;
-        rr = xx + yy;
-        rrrr = rr * rr;
-        xy2 = xy + xy;
-        double _x = x0 - x * (_calibration.Distortion.C2 * rr + _calibration.Distortion.C4 * rrrr) - _calibration.Distortion.K1 * xy2 - _calibration.Distortion.K2 * (rr + xx + xx);
-        double _y = y0 - y * (_calibration.Distortion.C2 * rr + _calibration.Distortion.C4 * rrrr) - _calibration.Distortion.K2 * xy2 - _calibration.Distortion.K1 * (rr + yy + yy);
-        x = _x;
-        y = _y;
-      }
-
-      allowedPoint = new Point2D<double>(x * _calibration.Internal.AU + _calibration.Internal.U0, y * _calibration.Internal.AV + _calibration.Internal.V0);
-
-      Matrix m = new Matrix();
+      // Transform applies the correction matrix last and the ROI's projective matrix before it, choosing the ROI by the source point:
+      // undo them in reverse order and keep the ROI whose source point falls inside it
+      Point2D<double> corrected = Project(Adjugate(_calibration.CorrectionMatrix), point);
+      Point2D<double> allowedPoint = corrected;
       foreach (var roi in _calibration.FOV)
       {
+        Point2D<double> pt = Project(Adjugate(roi.ProjectiveMatrix), corrected);
+        allowedPoint = new Point2D<double>((pt.X - _calibration.Internal.U0) / _calibration.Internal.AU,
+                                                 (pt.Y - _calibration.Internal.V0) / _calibration.Internal.AV);
+
+        double x0 = allowedPoint.X;
+        double y0 = allowedPoint.Y;
+        double x = x0;
+        double y = y0;
+        double xy, xx, yy, rr, rrrr, xy2;
+        for (int i = 32; i > 0; i--)
+        {
+          xy = x * y;
+          xx = x * x;
+          yy = y * y;
+          rr = xx + yy;
+          rrrr = rr * rr;
+          xy2 = xy + xy;
+          double _x = x0 - x * (_calibration.Distortion.C2 * rr + _calibration.Distortion.C4 * rrrr) - _calibration.Distortion.K1 * xy2 - _calibration.Distortion.K2 * (rr + xx + xx);
+          double _y = y0 - y * (_calibration.Distortion.C2 * rr + _calibration.Distortion.C4 * rrrr) - _calibration.Distortion.K2 * xy2 - _calibration.Distortion.K1 * (rr + yy + yy);
+          x = _x;
+          y = _y;
+        }
+
+        allowedPoint = new Point2D<double>(x * _calibration.Internal.AU + _calibration.Internal.U0, y * _calibration.Internal.AV + _calibration.Internal.V0);
+
         if (allowedPoint.X >= roi.Left && allowedPoint.X <= roi.Left + roi.Width &&
             allowedPoint.Y >= roi.Top && allowedPoint.Y <= roi.Top + roi.Height)
         {
-          m = roi.ProjectiveMatrix;
           break;
         }
       }
-      double z = allowedPoint.X * m[2, 0] + allowedPoint.Y * m[2, 1] + m[2, 2];
-      return new Point2D<double>((allowedPoint.X * m[0, 0] + allowedPoint.Y * m[0, 1] + m[0, 2]) / z, (allowedPoint.X * m[1, 0] + allowedPoint.Y * m[1, 1] + m[1, 2]) / z);
+      return allowedPoint;
+    }
+
+    private static Point2D<double> Project(Matrix m, Point2D<double> point)
+    {
+      double z = point.X * m[2, 0] + point.Y * m[2, 1] + m[2, 2];
+      return new Point2D<double>((point.X * m[0, 0] + point.Y * m[0, 1] + m[0, 2]) / z, (point.X * m[1, 0] + point.Y * m[1, 1] + m[1, 2]) / z);
+    }
+
+    // the inverse of a 3x3 matrix up to its scale, which a projective transform divides out
+    private static Matrix Adjugate(Matrix m)
+    {
+      Matrix result = new Matrix();
+      for (int i = 0; i < 3; i++)
+        for (int j = 0; j < 3; j++)
+          result[j, i] = m[(i + 1) % 3, (j + 1) % 3] * m[(i + 2) % 3, (j + 2) % 3] - m[(i + 1) % 3, (j + 2) % 3] * m[(i + 2) % 3, (j + 1) % 3];
+      return result;
     }
 
     public Point2D<ushort>[] Transform(Point2D<double>[] points)

@@ -37,7 +37,7 @@ public class RangeMarker : ICloneable, IXmlSerializable
         Start.X = double.Parse(val, CultureInfo.InvariantCulture);
         val = reader.GetAttribute(nameof(End)) ?? string.Empty;
         End.X = double.Parse(val, CultureInfo.InvariantCulture);
-
+        reader.Skip();
     }
 
     public void WriteXml(System.Xml.XmlWriter writer)

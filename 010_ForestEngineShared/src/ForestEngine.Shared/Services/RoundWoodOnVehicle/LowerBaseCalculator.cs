@@ -98,35 +98,41 @@ public class LowerBaseCalculator
             if (!_isFirst)
             {
                 // Z chanded
-                var _minSideHisthogram = _minSidePoints.GetPointNumberHistogram(Axis.Y);
-                var _minBreakItem = GetHistogramBreakItem(_minSideHisthogram);
-                output.MinSideHistogram.Items.Add(new HistogramItemModel
+                if (_minSidePoints.Any())
                 {
-                    Index = _histogramIndex,
-                    Value = new Vector2(_z, _minBreakItem.X)
-                });
-                if (_minSideMinHistogramValue > _minBreakItem.X)
-                {
-                    _minSideMinHistogramValue = _minBreakItem.X;
+                    var _minSideHisthogram = _minSidePoints.GetPointNumberHistogram(Axis.Y);
+                    var _minBreakItem = GetHistogramBreakItem(_minSideHisthogram);
+                    output.MinSideHistogram.Items.Add(new HistogramItemModel
+                    {
+                        Index = _histogramIndex,
+                        Value = new Vector2(_previousX, _minBreakItem.X)
+                    });
+                    if (_minSideMinHistogramValue > _minBreakItem.X)
+                    {
+                        _minSideMinHistogramValue = _minBreakItem.X;
+                    }
+                    if (_minSideMaxHistogramValue < _minBreakItem.X)
+                    {
+                        _minSideMaxHistogramValue = _minBreakItem.X;
+                    }
                 }
-                if (_minSideMaxHistogramValue < _minBreakItem.X)
+                if (_maxSidePoints.Any())
                 {
-                    _minSideMaxHistogramValue = _minBreakItem.X;
-                }
-                var _maxSideHisthogram = _maxSidePoints.GetPointNumberHistogram(Axis.Y);
-                var _maxBreakItem = GetHistogramBreakItem(_maxSideHisthogram);
-                output.MaxSideHistogram.Items.Add(new HistogramItemModel
-                {
-                    Index = _histogramIndex,
-                    Value = new Vector2(_z, _maxBreakItem.X)
-                });
-                if (_maxSideMinHistogramValue > _maxBreakItem.X)
-                {
-                    _maxSideMinHistogramValue = _maxBreakItem.X;
-                }
-                if (_maxSideMaxHistogramValue < _maxBreakItem.X)
-                {
-                    _maxSideMaxHistogramValue = _maxBreakItem.X;
+                    var _maxSideHisthogram = _maxSidePoints.GetPointNumberHistogram(Axis.Y);
+                    var _maxBreakItem = GetHistogramBreakItem(_maxSideHisthogram);
+                    output.MaxSideHistogram.Items.Add(new HistogramItemModel
+                    {
+                        Index = _histogramIndex,
+                        Value = new Vector2(_previousX, _maxBreakItem.X)
+                    });
+                    if (_maxSideMinHistogramValue > _maxBreakItem.X)
+                    {
+                        _maxSideMinHistogramValue = _maxBreakItem.X;
+                    }
+                    if (_maxSideMaxHistogramValue < _maxBreakItem.X)
+                    {
+                        _maxSideMaxHistogramValue = _maxBreakItem.X;
+                    }
                 }
                 _histogramIndex++;
 
@@ -144,35 +150,41 @@ public class LowerBaseCalculator
                 _maxSidePoints.Add(point);
             }
         }
-        var _lastMinSideHisthogram = _minSidePoints.GetPointNumberHistogram(Axis.Y);
-        var _lastMinBreakItem = GetHistogramBreakItem(_lastMinSideHisthogram);
-        output.MinSideHistogram.Items.Add(new HistogramItemModel
+        if (_minSidePoints.Any())
         {
-            Index = _histogramIndex,
-            Value = new Vector2(_previousX, _lastMinBreakItem.X)
-        });
-        if (_minSideMinHistogramValue > _lastMinBreakItem.X)
-        {
-            _minSideMinHistogramValue = _lastMinBreakItem.X;
+            var _lastMinSideHisthogram = _minSidePoints.GetPointNumberHistogram(Axis.Y);
+            var _lastMinBreakItem = GetHistogramBreakItem(_lastMinSideHisthogram);
+            output.MinSideHistogram.Items.Add(new HistogramItemModel
+            {
+                Index = _histogramIndex,
+                Value = new Vector2(_previousX, _lastMinBreakItem.X)
+            });
+            if (_minSideMinHistogramValue > _lastMinBreakItem.X)
+            {
+                _minSideMinHistogramValue = _lastMinBreakItem.X;
+            }
+            if (_minSideMaxHistogramValue < _lastMinBreakItem.X)
+            {
+                _minSideMaxHistogramValue = _lastMinBreakItem.X;
+            }
         }
-        if (_minSideMaxHistogramValue < _lastMinBreakItem.X)
+        if (_maxSidePoints.Any())
         {
-            _minSideMaxHistogramValue = _lastMinBreakItem.X;
-        }
-        var _lastMaxSideHisthogram = _maxSidePoints.GetPointNumberHistogram(Axis.Y);
-        var _lastMaxBreakItem = GetHistogramBreakItem(_lastMaxSideHisthogram);
-        output.MaxSideHistogram.Items.Add(new HistogramItemModel
-        {
-            Index = _histogramIndex,
-            Value = new Vector2(_previousX, _lastMaxBreakItem.X)
-        });
-        if (_maxSideMinHistogramValue > _lastMaxBreakItem.X)
-        {
-            _maxSideMinHistogramValue = _lastMaxBreakItem.X;
-        }
-        if (_maxSideMaxHistogramValue < _lastMaxBreakItem.X)
-        {
-            _maxSideMaxHistogramValue = _lastMaxBreakItem.X;
+            var _lastMaxSideHisthogram = _maxSidePoints.GetPointNumberHistogram(Axis.Y);
+            var _lastMaxBreakItem = GetHistogramBreakItem(_lastMaxSideHisthogram);
+            output.MaxSideHistogram.Items.Add(new HistogramItemModel
+            {
+                Index = _histogramIndex,
+                Value = new Vector2(_previousX, _lastMaxBreakItem.X)
+            });
+            if (_maxSideMinHistogramValue > _lastMaxBreakItem.X)
+            {
+                _maxSideMinHistogramValue = _lastMaxBreakItem.X;
+            }
+            if (_maxSideMaxHistogramValue < _lastMaxBreakItem.X)
+            {
+                _maxSideMaxHistogramValue = _lastMaxBreakItem.X;
+            }
         }
 
         output.MinSideHistogram.Min = _minSideMinHistogramValue;

@@ -11,7 +11,7 @@ namespace ForestEngine.Shared.Models.Settings.ChipsWoodOnVehicle
             }
         }
 
-        public new object Clone()
+        public override object Clone()
         {
             var model = new TrailerSplitterSettingsModel()
             {

@@ -63,7 +63,17 @@ namespace ForestEngine.Shared.Models.Settings.RoundWoodOnVehicle
             {
                 RailsDetectionHeightRatio = this.RailsDetectionHeightRatio,
                 RailsDetectionAreaWidth = this.RailsDetectionAreaWidth,
-                RailThreshold = this.RailThreshold
+                RailThreshold = this.RailThreshold,
+                SaveMinOffsetHistogram = this.SaveMinOffsetHistogram,
+                SaveMaxOffsetHistogram = this.SaveMaxOffsetHistogram,
+                SaveOutput = this.SaveOutput,
+                MaxSideOffsetThreshold = this.MaxSideOffsetThreshold,
+                MinSideOffsetThreshold = this.MinSideOffsetThreshold,
+                BinSize = this.BinSize,
+                ConvexContourPerimeterThreshold = this.ConvexContourPerimeterThreshold,
+                PointDensityThreshold = this.PointDensityThreshold,
+                BoundMinGapSize = this.BoundMinGapSize,
+                HistogramType = this.HistogramType
             };
         }
         #endregion

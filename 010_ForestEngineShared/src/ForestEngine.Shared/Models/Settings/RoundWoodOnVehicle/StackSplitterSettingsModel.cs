@@ -4,7 +4,7 @@ namespace ForestEngine.Shared.Models.Settings.RoundWoodOnVehicle
     {
         #region ICloneable implimentation
 
-        public new object Clone()
+        public override object Clone()
         {
             return new StackSplitterSettingsModel()
             {

@@ -32,7 +32,7 @@ namespace ForestEngine.Shared.Models.Settings
 
         #region ICloneable implimentation
 
-        public object Clone()
+        public virtual object Clone()
         {
             return new SplitterSettingsModel()
             {
