@@ -17,6 +17,7 @@ namespace ForestEngine.Settings
         private static Logger _logger = LogManager.GetCurrentClassLogger();
 
         public static SettingsModel Settings { get; set; } = new();
+        private static bool _settingsLoaded;
 
         private static List<CultureInfo> _languages = new();
         public static List<CultureInfo> Languages => _languages;
@@ -88,6 +89,7 @@ namespace ForestEngine.Settings
             }
 
             LoadSettings();
+            _settingsLoaded = true;
             base.OnStartup(e);
         }
 
@@ -132,7 +134,7 @@ namespace ForestEngine.Settings
 
         private void SaveSettings()
         {
-            if (Settings == null)
+            if (Settings == null || !_settingsLoaded)
                 return;
 
             _logger.Info("Storing settings...");

@@ -1497,8 +1497,8 @@ namespace ForestEngine.ViewModels
             {
                 stackData.Measure.Length = _settings.StackSptitterSettings.UseNominalLengths ? stackData.NominalLength : stackData.Range.Size;
                 stackData.Measure.Volume = stackData.Measure.Width * stackData.Measure.Height * stackData.Measure.Length / 1000000;
-                if (App.WoodSorts != null && App.WoodSorts.Any()) stackData.Measure.WoodSort = App.WoodSorts[0];
-                if (App.WoodSpecies != null && App.WoodSpecies.Any()) stackData.Measure.WoodSpecies = App.WoodSpecies[0];
+                if (App.WoodSorts != null && App.WoodSorts.Any() && string.IsNullOrEmpty(stackData.Measure.WoodSort)) stackData.Measure.WoodSort = App.WoodSorts[0];
+                if (App.WoodSpecies != null && App.WoodSpecies.Any() && string.IsNullOrEmpty(stackData.Measure.WoodSpecies)) stackData.Measure.WoodSpecies = App.WoodSpecies[0];
             }
 
             if (TotalSchemeView != null)

@@ -34,6 +34,7 @@ namespace ForestEngine.ViewModels
 
 		private List<MeasuredContour> _measuredContours;
 		private List<BitmapImage> _images;
+		private readonly object _updateImagesLock = new();
 
 		private bool _showWidthSections = true;
 		private bool _showHeightSections = true;
@@ -204,31 +205,35 @@ namespace ForestEngine.ViewModels
 		}
 		private void UpdateImages()
 		{
-			// просто переделываем все изображения
-			_images = new List<BitmapImage>();
-
-			var verticies = new List<System.Numerics.Vector2>();
-			foreach (var measuredContour in _measuredContours)
+			// задачи обновления идут по одной, список подменяется целиком
+			lock (_updateImagesLock)
 			{
-				verticies.AddRange(measuredContour.Vertices);
-			}
-			var stackBoundingBox = verticies.GetBoundingBox();
+				// просто переделываем все изображения
+				var images = new List<BitmapImage>();
 
-
-			foreach (var measuredContour in _measuredContours)
-			{
-				var image = GetImageByContour(measuredContour, stackBoundingBox);
-				_images.Add(image);
-			}
-			// обновляем IU
-			Application.Current.Dispatcher.Invoke(() =>
-			{
-				if (_images.Any() && CurrentLayerIndex >= 0 && CurrentLayerIndex < _images.Count)
+				var verticies = new List<System.Numerics.Vector2>();
+				foreach (var measuredContour in _measuredContours)
 				{
-					Image = _images[CurrentLayerIndex];
+					verticies.AddRange(measuredContour.Vertices);
 				}
-			});
+				var stackBoundingBox = verticies.GetBoundingBox();
 
+
+				foreach (var measuredContour in _measuredContours)
+				{
+					var image = GetImageByContour(measuredContour, stackBoundingBox);
+					images.Add(image);
+				}
+				_images = images;
+				// обновляем IU
+				Application.Current.Dispatcher.Invoke(() =>
+				{
+					if (_images.Any() && CurrentLayerIndex >= 0 && CurrentLayerIndex < _images.Count)
+					{
+						Image = _images[CurrentLayerIndex];
+					}
+				});
+			}
 		}
 		private BitmapImage GetImageByContour(MeasuredContour measuredContour, Range2Model stackBoundingBox)
 		{

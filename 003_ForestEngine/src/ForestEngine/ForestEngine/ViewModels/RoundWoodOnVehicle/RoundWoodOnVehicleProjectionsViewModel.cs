@@ -495,7 +495,7 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
 
     private void UpdateImage()
     {
-        var img = UpdateMeasureMap(SelectedOptionIndex, EditMode, _capturedMarkerStackIndex, _selectedMarkerType, _selectedMarkerDirection);
+        using var img = UpdateMeasureMap(SelectedOptionIndex, EditMode, _capturedMarkerStackIndex, _selectedMarkerType, _selectedMarkerDirection);
         if (img != null)
         {
             ProjectionsImage = img.ToBitmapImage();

@@ -79,6 +79,12 @@ namespace CymeRa.WpfTools.Controls
             InitializeComponent();
 
             Unloaded += (_, _) => UnsubscribeFromSource(null);
+            Loaded += (_, _) =>
+            {
+                if (_sourceCollectionChanged != null || Source is not INotifyCollectionChanged) return;
+                SubscribeToSource(Source);
+                RebuildTable();
+            };
         }
 
         #endregion
