@@ -2,6 +2,7 @@ using static PCLToolsCSharp.PCLToolsData;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace PCLToolsCSharp
 {
@@ -15,7 +16,7 @@ namespace PCLToolsCSharp
             {
                 try
                 {
-                    ptrInfo = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(typeof(common_info)));
+                    ptrInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(common_info)));
                     result = true;
                 }
                 catch (Exception ex)
@@ -27,7 +28,7 @@ namespace PCLToolsCSharp
             {
                 if (PCLToolsImport.GetCommonInfo(ptrInfo) == PCLToolsImport.pcl_result_enum.SR_SUCCESS)
                 {
-                    info = (common_info)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrInfo, typeof(common_info));
+                    info = (common_info)Marshal.PtrToStructure(ptrInfo, typeof(common_info));
                 }
                 else
                 {
@@ -35,7 +36,7 @@ namespace PCLToolsCSharp
                 }
             }
 
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrInfo);
+            Marshal.FreeHGlobal(ptrInfo);
 
             return result;
         }
@@ -50,9 +51,9 @@ namespace PCLToolsCSharp
                 {
                     try
                     {
-                        ptrInfo = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(typeof(common_info)));
+                        ptrInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(common_info)));
                         result = true;
-                        System.Runtime.InteropServices.Marshal.StructureToPtr(info, ptrInfo, true);
+                        Marshal.StructureToPtr(info, ptrInfo, true);
                     }
                     catch (Exception ex)
                     {
@@ -64,7 +65,7 @@ namespace PCLToolsCSharp
             {
                 result = PCLToolsImport.SetCommonInfo(ptrInfo) == PCLToolsImport.pcl_result_enum.SR_SUCCESS;
             }
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrInfo);
+            Marshal.FreeHGlobal(ptrInfo);
 
             return result;
         }
@@ -76,7 +77,7 @@ namespace PCLToolsCSharp
             if (File.Exists(filename))
             {
                 IntPtr ptrCloudInfo = IntPtr.Zero;
-                int sizeOfCloudInfo = System.Runtime.InteropServices.Marshal.SizeOf(typeof(point_info));
+                int sizeOfCloudInfo = Marshal.SizeOf(typeof(point_info));
                 int cloudInfoCount = 0;
                 if (result)
                 {
@@ -87,7 +88,7 @@ namespace PCLToolsCSharp
                 {
                     if (cloudInfoCount > 0)
                     {
-                        ptrCloudInfo = System.Runtime.InteropServices.Marshal.AllocHGlobal(sizeOfCloudInfo * cloudInfoCount);
+                        ptrCloudInfo = Marshal.AllocHGlobal(sizeOfCloudInfo * cloudInfoCount);
                         result = true;
                     }
                     else
@@ -103,12 +104,12 @@ namespace PCLToolsCSharp
                 {
                     for (int i = 0; i < cloudInfoCount; i++)
                     {
-                        point_info info = (point_info)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrCloudInfo + i * sizeOfCloudInfo, typeof(point_info));
-                        outdata.Add(new point_info() { x = info.x, y = info.y, z = info.z, r = info.r ,g = info.g, b = info.b, a = info.a});
+                        point_info info = (point_info)Marshal.PtrToStructure(ptrCloudInfo + i * sizeOfCloudInfo, typeof(point_info));
+                        outdata.Add(info);
                     }
                 }
 
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrCloudInfo);
+                Marshal.FreeHGlobal(ptrCloudInfo);
             }
             else
             {

@@ -13,18 +13,18 @@ namespace PCLToolsCSharp
             outdata = new List<point_feature_info>();
             if (System.IO.File.Exists(filename))
             {
-                IntPtr ptrPlanes = IntPtr.Zero;
-                int sizeOfPlaneInfo = Marshal.SizeOf(typeof(point_feature_info));
+                IntPtr ptrOutdata = IntPtr.Zero;
+                int sizeOfFeatureInfo = Marshal.SizeOf(typeof(point_feature_info));
                 int count = 0;
                 if (result)
                 {
-                    result = PCLToolsImport.GetNormalsV1(filename, ptrPlanes, ref count) == PCLToolsImport.pcl_result_enum.SR_SUCCESS;
+                    result = PCLToolsImport.GetNormalsV1(filename, ptrOutdata, ref count) == PCLToolsImport.pcl_result_enum.SR_SUCCESS;
                 }
                 if (result)
                 {
                     if (count > 0)
                     {
-                        ptrPlanes = Marshal.AllocHGlobal(sizeOfPlaneInfo * count);
+                        ptrOutdata = Marshal.AllocHGlobal(sizeOfFeatureInfo * count);
                         result = true;
                     }
                     else
@@ -34,18 +34,18 @@ namespace PCLToolsCSharp
                 }
                 if (result)
                 {
-                    result = PCLToolsImport.GetNormalsV1(filename, ptrPlanes, ref count) == PCLToolsImport.pcl_result_enum.SR_SUCCESS;
+                    result = PCLToolsImport.GetNormalsV1(filename, ptrOutdata, ref count) == PCLToolsImport.pcl_result_enum.SR_SUCCESS;
                 }
                 if (result)
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        point_feature_info infoPlanes = (point_feature_info)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrPlanes + i * sizeOfPlaneInfo, typeof(point_feature_info));
-                        outdata.Add(infoPlanes);
+                        point_feature_info info = (point_feature_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfFeatureInfo, typeof(point_feature_info));
+                        outdata.Add(info);
                     }
                 }
 
-                Marshal.FreeHGlobal(ptrPlanes);
+                Marshal.FreeHGlobal(ptrOutdata);
             }
             else
             {
@@ -91,7 +91,7 @@ namespace PCLToolsCSharp
                 {
                     for (int i = 0; i < inputCount; i++)
                     {
-                        point_feature_info info = (point_feature_info)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrOutdata + i * outputSize, typeof(point_feature_info));
+                        point_feature_info info = (point_feature_info)Marshal.PtrToStructure(ptrOutdata + i * outputSize, typeof(point_feature_info));
                         outdata.Add(info);
                     }
                 }

@@ -77,7 +77,7 @@ namespace PCLToolsCSharp
             if (File.Exists(filename))
             {
                 IntPtr ptrOutdata = IntPtr.Zero;
-                int sizeOfRectifyInfo = Marshal.SizeOf(typeof(point_info));
+                int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));
                 int outCount = 0;
                 if (result)
                 {
@@ -88,7 +88,7 @@ namespace PCLToolsCSharp
                 {
                     if (outCount > 0)
                     {
-                        ptrOutdata = Marshal.AllocHGlobal(sizeOfRectifyInfo * outCount);
+                        ptrOutdata = Marshal.AllocHGlobal(sizeOfPointInfo * outCount);
                         result = true;
                     }
                     else
@@ -104,7 +104,7 @@ namespace PCLToolsCSharp
                 {
                     for (int i = 0; i < outCount; i++)
                     {
-                        point_info info = (point_info)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrOutdata + i * sizeOfRectifyInfo, typeof(point_info));
+                        point_info info = (point_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfPointInfo, typeof(point_info));
                         outdata.Add(info);
                     }
                 }
@@ -127,15 +127,15 @@ namespace PCLToolsCSharp
                 outdata = new List<point_info>();
                 IntPtr ptrIndata = IntPtr.Zero;
                 IntPtr ptrOutdata = IntPtr.Zero;
-                int sizeOfRectifyInfo = Marshal.SizeOf(typeof(point_info));
+                int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));
                 int outCount = 0;
 
                 if (result)
                 {
-                    ptrIndata = Marshal.AllocHGlobal(sizeOfRectifyInfo * indata.Count);
+                    ptrIndata = Marshal.AllocHGlobal(sizeOfPointInfo * indata.Count);
                     for (int i = 0, count = indata.Count; i < count; i++)
                     {
-                        Marshal.StructureToPtr(indata[i], ptrIndata + i * sizeOfRectifyInfo, true);
+                        Marshal.StructureToPtr(indata[i], ptrIndata + i * sizeOfPointInfo, true);
                     }
                 }
 
@@ -148,7 +148,7 @@ namespace PCLToolsCSharp
                 {
                     if (outCount > 0)
                     {
-                        ptrOutdata = Marshal.AllocHGlobal(sizeOfRectifyInfo * outCount);
+                        ptrOutdata = Marshal.AllocHGlobal(sizeOfPointInfo * outCount);
                         result = true;
                     }
                     else
@@ -164,7 +164,7 @@ namespace PCLToolsCSharp
                 {
                     for (int i = 0; i < outCount; i++)
                     {
-                        point_info info = (point_info)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrOutdata + i * sizeOfRectifyInfo, typeof(point_info));
+                        point_info info = (point_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfPointInfo, typeof(point_info));
                         outdata.Add(info);
                     }
                 }
@@ -244,7 +244,7 @@ namespace PCLToolsCSharp
             if (File.Exists(filename))
             {
                 IntPtr ptrOutdata = IntPtr.Zero;
-                int sizeOfRectifyInfo = Marshal.SizeOf(typeof(point_info));
+                int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));
                 int outCount = 0;
                 if (result)
                 {
@@ -255,7 +255,7 @@ namespace PCLToolsCSharp
                 {
                     if (outCount > 0)
                     {
-                        ptrOutdata = Marshal.AllocHGlobal(sizeOfRectifyInfo * outCount);
+                        ptrOutdata = Marshal.AllocHGlobal(sizeOfPointInfo * outCount);
                         result = true;
                     }
                     else
@@ -271,7 +271,7 @@ namespace PCLToolsCSharp
                 {
                     for (int i = 0; i < outCount; i++)
                     {
-                        point_info info = (point_info)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrOutdata + i * sizeOfRectifyInfo, typeof(point_info));
+                        point_info info = (point_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfPointInfo, typeof(point_info));
                         outdata.Add(info);
                     }
                 }
@@ -294,15 +294,15 @@ namespace PCLToolsCSharp
                 outdata = new List<point_info>();
                 IntPtr ptrIndata = IntPtr.Zero;
                 IntPtr ptrOutdata = IntPtr.Zero;
-                int sizeOfRectifyInfo = Marshal.SizeOf(typeof(point_info));
+                int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));
                 int outCount = 0;
 
                 if (result)
                 {
-                    ptrIndata = Marshal.AllocHGlobal(sizeOfRectifyInfo * indata.Count);
+                    ptrIndata = Marshal.AllocHGlobal(sizeOfPointInfo * indata.Count);
                     for (int i = 0, count = indata.Count; i < count; i++)
                     {
-                        Marshal.StructureToPtr(indata[i], ptrIndata + i * sizeOfRectifyInfo, true);
+                        Marshal.StructureToPtr(indata[i], ptrIndata + i * sizeOfPointInfo, true);
                     }
                 }
 
@@ -315,7 +315,7 @@ namespace PCLToolsCSharp
                 {
                     if (outCount > 0)
                     {
-                        ptrOutdata = Marshal.AllocHGlobal(sizeOfRectifyInfo * outCount);
+                        ptrOutdata = Marshal.AllocHGlobal(sizeOfPointInfo * outCount);
                         result = true;
                     }
                     else
@@ -331,7 +331,7 @@ namespace PCLToolsCSharp
                 {
                     for (int i = 0; i < outCount; i++)
                     {
-                        point_info info = (point_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfRectifyInfo, typeof(point_info));
+                        point_info info = (point_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfPointInfo, typeof(point_info));
                         outdata.Add(info);
                     }
                 }
@@ -411,7 +411,7 @@ namespace PCLToolsCSharp
             if (File.Exists(filename))
             {
                 IntPtr ptrOutdata = IntPtr.Zero;
-                int sizeOfRectifyInfo = Marshal.SizeOf(typeof(point_info));
+                int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));
                 int outCount = 0;
                 if (result)
                 {
@@ -422,7 +422,7 @@ namespace PCLToolsCSharp
                 {
                     if (outCount > 0)
                     {
-                        ptrOutdata = Marshal.AllocHGlobal(sizeOfRectifyInfo * outCount);
+                        ptrOutdata = Marshal.AllocHGlobal(sizeOfPointInfo * outCount);
                         result = true;
                     }
                     else
@@ -438,7 +438,7 @@ namespace PCLToolsCSharp
                 {
                     for (int i = 0; i < outCount; i++)
                     {
-                        point_info info = (point_info)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrOutdata + i * sizeOfRectifyInfo, typeof(point_info));
+                        point_info info = (point_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfPointInfo, typeof(point_info));
                         outdata.Add(info);
                     }
                 }
@@ -461,15 +461,15 @@ namespace PCLToolsCSharp
                 outdata = new List<point_info>();
                 IntPtr ptrIndata = IntPtr.Zero;
                 IntPtr ptrOutdata = IntPtr.Zero;
-                int sizeOfRectifyInfo = Marshal.SizeOf(typeof(point_info));
+                int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));
                 int outCount = 0;
 
                 if (result)
                 {
-                    ptrIndata = Marshal.AllocHGlobal(sizeOfRectifyInfo * indata.Count);
+                    ptrIndata = Marshal.AllocHGlobal(sizeOfPointInfo * indata.Count);
                     for (int i = 0, count = indata.Count; i < count; i++)
                     {
-                        Marshal.StructureToPtr(indata[i], ptrIndata + i * sizeOfRectifyInfo, true);
+                        Marshal.StructureToPtr(indata[i], ptrIndata + i * sizeOfPointInfo, true);
                     }
                 }
 
@@ -482,7 +482,7 @@ namespace PCLToolsCSharp
                 {
                     if (outCount > 0)
                     {
-                        ptrOutdata = Marshal.AllocHGlobal(sizeOfRectifyInfo * outCount);
+                        ptrOutdata = Marshal.AllocHGlobal(sizeOfPointInfo * outCount);
                         result = true;
                     }
                     else
@@ -498,7 +498,7 @@ namespace PCLToolsCSharp
                 {
                     for (int i = 0; i < outCount; i++)
                     {
-                        point_info info = (point_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfRectifyInfo, typeof(point_info));
+                        point_info info = (point_info)Marshal.PtrToStructure(ptrOutdata + i * sizeOfPointInfo, typeof(point_info));
                         outdata.Add(info);
                     }
                 }
