@@ -37,8 +37,7 @@ namespace CymeRa.Services.Models
         /// or the default value for the class.</returns>
         public static T LoadFromFile(string path, XmlAttributeOverrides attributes)
         {
-            T result;
-            result = default(T);
+            T result = default(T);
 
             if (File.Exists(path))
             {
