@@ -34,15 +34,15 @@ namespace CymeRa.Math
       SizeY = sizeY;
     }
 
-    public double this[int x, int y]
+    public double this[int row, int column]
     {
       get
       {
-        return m[x, y];
+        return m[row, column];
       }
       set
       {
-        m[x, y] = value;
+        m[row, column] = value;
       }
     }
 
@@ -50,15 +50,15 @@ namespace CymeRa.Math
     {
       get
       {
-        int x = index / SizeX;
-        int y = index - x * SizeX;
-        return m[x, y];
+        int row = index / SizeX;
+        int column = index - row * SizeX;
+        return m[row, column];
       }
       set
       {
-        int x = index / SizeX;
-        int y = index - x * SizeX;
-        m[x, y] = value;
+        int row = index / SizeX;
+        int column = index - row * SizeX;
+        m[row, column] = value;
       }
     }
 
