@@ -12,14 +12,14 @@ namespace CymeRa.Math
     {
       List<double> doubles = new List<double>();
       foreach (var item in series)
-        doubles.Add((double)item);
+        doubles.Add(item);
       return GetMedian(doubles);
     }
     public static double? GetMedian(this IEnumerable<float> series)
     {
       List<double> doubles = new List<double>();
       foreach (var item in series)
-        doubles.Add((double)item);
+        doubles.Add(item);
       return GetMedian(doubles);
     }
 
@@ -34,9 +34,9 @@ namespace CymeRa.Math
           var query = (from num in series
                        orderby num
                        select num).ToList();
-          var isEven = query.Count % 2;
+          var remainder = query.Count % 2;
           var mid = (int)System.Math.Floor((double)query.Count / 2);
-          if (isEven > 0)
+          if (remainder > 0)
           {
             result = query.ElementAt(mid);
           }
@@ -56,10 +56,10 @@ namespace CymeRa.Math
       {
         var numberOfValues = series.Count();
         var mean = series.Average();
-        var sigma = 0.0f;
+        var sumOfSquares = 0.0f;
         foreach (var x in series)
-          sigma += (x - mean) * (x - mean);
-        double deviation = System.Math.Sqrt(sigma / numberOfValues);
+          sumOfSquares += (x - mean) * (x - mean);
+        double deviation = System.Math.Sqrt(sumOfSquares / numberOfValues);
         var index = 0;
         foreach (var x in series)
         {
@@ -100,12 +100,12 @@ namespace CymeRa.Math
 
       if (sigma < 1e-10)
         sigma = 1e-10;
-      double threshold = mu - multiplier * sigma;
+      double minThreshold = mu - multiplier * sigma;
       double maxThreshold = mu + multiplier * sigma;
 
       for (int i = 0; i < count; i++)
       {
-        if (meanDistances[i] >= threshold && meanDistances[i] <= maxThreshold)
+        if (meanDistances[i] >= minThreshold && meanDistances[i] <= maxThreshold)
           result.Add(vertices[i]);
       }
 
