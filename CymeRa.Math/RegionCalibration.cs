@@ -40,8 +40,7 @@ namespace CymeRa.Math
 
     public Point2D<double> Transform(Point2D<ushort> point)
     {
-      Point2D<double> point2D = new Point2D<double>(point.X, point.Y / 2D);
-      return this.Transform(point2D);
+      return this.Transform(new Point2D<double>(point.X, point.Y / 2D));
     }
 
     public Point2D<double> Transform(Point2D<double> point)
@@ -113,10 +112,8 @@ namespace CymeRa.Math
           rr = xx + yy;
           rrrr = rr * rr;
           xy2 = xy + xy;
-          double _x = x0 - x * (_calibration.Distortion.C2 * rr + _calibration.Distortion.C4 * rrrr) - _calibration.Distortion.K1 * xy2 - _calibration.Distortion.K2 * (rr + xx + xx);
-          double _y = y0 - y * (_calibration.Distortion.C2 * rr + _calibration.Distortion.C4 * rrrr) - _calibration.Distortion.K2 * xy2 - _calibration.Distortion.K1 * (rr + yy + yy);
-          x = _x;
-          y = _y;
+          x = x0 - x * (_calibration.Distortion.C2 * rr + _calibration.Distortion.C4 * rrrr) - _calibration.Distortion.K1 * xy2 - _calibration.Distortion.K2 * (rr + xx + xx);
+          y = y0 - y * (_calibration.Distortion.C2 * rr + _calibration.Distortion.C4 * rrrr) - _calibration.Distortion.K2 * xy2 - _calibration.Distortion.K1 * (rr + yy + yy);
         }
 
         allowedPoint = new Point2D<double>(x * _calibration.Internal.AU + _calibration.Internal.U0, y * _calibration.Internal.AV + _calibration.Internal.V0);
