@@ -88,12 +88,11 @@ namespace CymeRa.Math.Contours
                         if (coord.X < origin.X)
                             indexAngle = 3600 - indexAngle;
 
-                        var index = indexAngle;
                         var snugCoord= new Point3D<double>(coord.X, coord.Y, z, coord.Intensity);
-                        if (indices.ContainsKey(index))
-                            indices[index].Add(snugCoord);
+                        if (indices.ContainsKey(indexAngle))
+                            indices[indexAngle].Add(snugCoord);
                         else
-                            indices.Add(index, new List<Point3D<double>> { snugCoord });
+                            indices.Add(indexAngle, new List<Point3D<double>> { snugCoord });
                     }
 
                     //--- extract our pruned data

@@ -127,7 +127,6 @@ namespace CymeRa.Math.Geometry
                 double minX = double.MaxValue;
                 double minY = double.MaxValue;
 
-                var an = 0d;
                 var fp = contour.FirstOrDefault();
                 if (fp != null)
                 {
@@ -175,9 +174,8 @@ namespace CymeRa.Math.Geometry
                         }
 
                         var fh = (int)(h * 10);
-                        var ka = (int)(indexAngle);
 
-                        var index = $"{fh:000000}_{ka:000000}";
+                        var index = $"{fh:000000}_{indexAngle:000000}";
                         var cP = new Point3D<double>(cPt.X, cPt.Y, h);
                         if (GridPoints.ContainsKey(index))
                         {
@@ -255,9 +253,9 @@ namespace CymeRa.Math.Geometry
                 {
                     var vertex2 = currentVertices[j];
                     var vertex3 = currentVertices[j + 1];
-                    var Poselist = new List<Point3D<double>> { vertex1, vertex3, vertex2 };
+                    var trianglePoints = new List<Point3D<double>> { vertex1, vertex3, vertex2 };
 
-                    if (IsAllowedTriangle(Poselist, 0, 1, 2, maxTriangulatedDistance))
+                    if (IsAllowedTriangle(trianglePoints, 0, 1, 2, maxTriangulatedDistance))
                     {
                         faces.Add(new Face { VertexIndex1 = priorDeltaIndex + i + 1, VertexIndex2 = currentDeltaIndex + j + 1 + 1, VertexIndex3 = currentDeltaIndex + j + 1 });
                         break;
@@ -273,9 +271,9 @@ namespace CymeRa.Math.Geometry
                 {
                     var vertex2 = priorVertices[j];
                     var vertex3 = priorVertices[j + 1];
-                    var Poselist = new List<Point3D<double>> { vertex1, vertex2, vertex3 };
+                    var trianglePoints = new List<Point3D<double>> { vertex1, vertex2, vertex3 };
 
-                    if (IsAllowedTriangle(Poselist, 0, 1, 2, maxTriangulatedDistance))
+                    if (IsAllowedTriangle(trianglePoints, 0, 1, 2, maxTriangulatedDistance))
                     {
                         faces.Add(new Face { VertexIndex1 = currentDeltaIndex + i + 1, VertexIndex2 = priorDeltaIndex + j + 1, VertexIndex3 = priorDeltaIndex + j + 1 + 1 });
                         break;
