@@ -44,7 +44,7 @@ namespace CymeRa.Math.Extensions
         /// <summary>
         /// Calculates the mode. But if there is more than one mode it averages all those mode values together.
         /// </summary>
-        public static double? GetModa(this IEnumerable<double> inputPoints)
+        public static double? GetMode(this IEnumerable<double> inputPoints)
         {
             double? result = null;
 
@@ -57,16 +57,16 @@ namespace CymeRa.Math.Extensions
                     int numberToCheck = (int)number;
 
                     //--- if the number exists, incremental the dictionary entry value
-                    int idx = 1;
+                    int count = 1;
                     if (countedNumbers.ContainsKey(numberToCheck))
                     {
                         //--- get the existing count
-                        idx = countedNumbers[numberToCheck];
-                        countedNumbers[numberToCheck] = idx + 1;
+                        count = countedNumbers[numberToCheck];
+                        countedNumbers[numberToCheck] = count + 1;
                     }
                     else
                     {
-                        countedNumbers.Add(numberToCheck, idx);
+                        countedNumbers.Add(numberToCheck, count);
                     }
                 }
 
