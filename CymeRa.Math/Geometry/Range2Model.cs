@@ -49,8 +49,8 @@ namespace CymeRa.Math.Geometry
         {
             return new Range2Model
             {
-                Min = new Vector2(Min.X, Min.Y),
-                Max = new Vector2(Max.X, Max.Y)
+                Min = Min,
+                Max = Max
             };
         }
     }

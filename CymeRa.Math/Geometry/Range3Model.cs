@@ -49,8 +49,8 @@ namespace CymeRa.Math.Geometry
         {
             return new Range3Model
             {
-                Min = new Vector3(Min.X, Min.Y, Min.Z),
-                Max = new Vector3(Max.X, Max.Y, Max.Z)
+                Min = Min,
+                Max = Max
             };
         }
     }
