@@ -226,11 +226,10 @@ namespace CymeRa.WpfTools.Controls
 
         private void ApplySelectionRectangleAppearance()
         {
-            var base0 = SelectionRectangleStroke ?? Brushes.White;
-            SelectionRect.Stroke = base0;
-            var c = GetRgbFromBrush(base0);
-            var strokeOpacity = SelectionFillOpacityPercent;
-            var fillAlpha = (byte)Math.Round(255.0 * (strokeOpacity / 100.0));
+            var stroke = SelectionRectangleStroke ?? Brushes.White;
+            SelectionRect.Stroke = stroke;
+            var c = GetRgbFromBrush(stroke);
+            var fillAlpha = (byte)Math.Round(255.0 * (SelectionFillOpacityPercent / 100.0));
             SelectionRect.Fill = new SolidColorBrush(Color.FromArgb(fillAlpha, c.R, c.G, c.B));
         }
 
@@ -487,9 +486,9 @@ namespace CymeRa.WpfTools.Controls
                 return;
             }
 
-            var minW = Math.Abs(_selectionEnd.X - _selectionStart.X);
-            var minH = Math.Abs(_selectionEnd.Y - _selectionStart.Y);
-            if (minW < 1e-6 || minH < 1e-6)
+            var selW = Math.Abs(_selectionEnd.X - _selectionStart.X);
+            var selH = Math.Abs(_selectionEnd.Y - _selectionStart.Y);
+            if (selW < 1e-6 || selH < 1e-6)
             {
                 return;
             }

@@ -37,7 +37,7 @@ namespace CymeRa.WpfTools.Models
         /// <param name="windowLeft">Window left position</param>
         /// <param name="windowHeight">Window height</param>
         /// <param name="windowWidth">Window width</param>
-        /// <param name="windowState">Windows stardw</param>
+        /// <param name="windowState">Window state</param>
         public WindowProperties(int windowTop, int windowLeft, int windowHeight, int windowWidth, WindowState windowState)
         {
             WindowTop = windowTop;
