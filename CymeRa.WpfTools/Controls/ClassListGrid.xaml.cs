@@ -263,7 +263,7 @@ namespace CymeRa.WpfTools.Controls
             int columnCount = headers.Count;
 
             // Materialize items
-            var items = new System.Collections.Generic.List<object>();
+            var items = new List<object>();
             foreach (var item in source)
             {
                 items.Add(item);
@@ -275,18 +275,15 @@ namespace CymeRa.WpfTools.Controls
             }
 
             // Get visible properties from the first item
-            var firstType = items[0].GetType();
-            var properties = GetDisplayProperties(firstType);
+            var properties = GetDisplayProperties(items[0].GetType());
 
             if (properties.Count == 0)
             {
                 return;
             }
 
-            int effectiveColumns = columnCount;
-
             // Build columns
-            for (int c = 0; c < effectiveColumns; c++)
+            for (int c = 0; c < columnCount; c++)
             {
                 PART_TableGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             }
@@ -299,7 +296,7 @@ namespace CymeRa.WpfTools.Controls
             }
 
             // Header cells
-            for (int c = 0; c < effectiveColumns; c++)
+            for (int c = 0; c < columnCount; c++)
             {
                 var headerCell = CreateHeaderCell(headers[c], c);
                 Grid.SetRow(headerCell, 0);
@@ -313,14 +310,13 @@ namespace CymeRa.WpfTools.Controls
                 var item = items[r];
                 var rowBg = (r % 2 == 0) ? EvenRowBackground : OddRowBackground;
 
-                for (int c = 0; c < effectiveColumns; c++)
+                for (int c = 0; c < columnCount; c++)
                 {
                     Border cell;
 
                     if (c < properties.Count)
                     {
-                        var prop = properties[c];
-                        cell = CreateDataCell(item, prop, rowBg, r, r, c);
+                        cell = CreateDataCell(item, properties[c], rowBg, r, r, c);
                     }
                     else
                     {
@@ -334,8 +330,7 @@ namespace CymeRa.WpfTools.Controls
             }
 
             // Reset selection if out of bounds
-            int itemCount = items.Count;
-            if (SelectedRowIndex >= itemCount)
+            if (SelectedRowIndex >= items.Count)
             {
                 SetCurrentValue(SelectedRowIndexProperty, -1);
             }
@@ -376,7 +371,7 @@ namespace CymeRa.WpfTools.Controls
                 Padding = new Thickness(6, 4, 6, 4)
             };
 
-            var text1 = new TextBlock
+            var textBlock = new TextBlock
             {
                 Text = text,
                 FontWeight = FontWeights.Bold,
@@ -384,7 +379,7 @@ namespace CymeRa.WpfTools.Controls
                 VerticalAlignment = VerticalAlignment.Center
             };
 
-            border.Child = text1;
+            border.Child = textBlock;
 
             return border;
         }

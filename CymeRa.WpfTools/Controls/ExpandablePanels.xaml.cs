@@ -313,7 +313,7 @@ public partial class ExpandablePanels : UserControl
     /// Modern panel surface used by <see cref="ExpandablePanels"/>.
     /// </summary>
     [System.Windows.Markup.ContentPropertyAttribute("PanelContent")]
-    public class ExpandablePanel : System.Windows.Controls.Control
+    public class ExpandablePanel : Control
     {
         static ExpandablePanel()
         {
@@ -334,7 +334,7 @@ public partial class ExpandablePanels : UserControl
         /// Command executed when the panel is toggled.
         /// </summary>
         public static readonly DependencyProperty ToggleCommandProperty =
-            DependencyProperty.Register(nameof(ToggleCommand), typeof(System.Windows.Input.ICommand), typeof(ExpandablePanel));
+            DependencyProperty.Register(nameof(ToggleCommand), typeof(ICommand), typeof(ExpandablePanel));
 
         /// <summary>
         /// Indicates whether the panel is currently expanded.
@@ -374,9 +374,9 @@ public partial class ExpandablePanels : UserControl
         /// <summary>
         /// Command invoked when the panel is clicked to expand or collapse.
         /// </summary>
-        public System.Windows.Input.ICommand? ToggleCommand
+        public ICommand? ToggleCommand
         {
-            get => (System.Windows.Input.ICommand?)GetValue(ToggleCommandProperty);
+            get => (ICommand?)GetValue(ToggleCommandProperty);
             set => SetValue(ToggleCommandProperty, value);
         }
 

@@ -206,7 +206,7 @@ public partial class RadioToggleButtons : UserControl
             return;
         }
 
-        ApplySelection(clickedButton, (clickedButton.Content)?.ToString() ?? string.Empty);
+        ApplySelection(clickedButton, clickedButton.Content?.ToString() ?? string.Empty);
     }
 
     private void ApplySelection(Button selected, string optionText)

@@ -154,10 +154,9 @@ namespace CymeRa.WpfTools.Controls
             {
                 try
                 {
-                    var uri = new Uri(source, UriKind.Absolute);
                     var bitmap = new BitmapImage();
                     bitmap.BeginInit();
-                    bitmap.UriSource = uri;
+                    bitmap.UriSource = new Uri(source, UriKind.Absolute);
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     bitmap.EndInit();
                     _loadedImages.Add(bitmap);
