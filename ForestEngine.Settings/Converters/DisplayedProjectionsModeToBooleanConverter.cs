@@ -8,29 +8,29 @@ namespace ForestEngine.Settings.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var param = (DisplayedProjectionsMode)value;
+            var mode = (DisplayedProjectionsMode)value;
             var parsedParameter = (int)DisplayedProjectionsMode.Left;
             if (int.TryParse((string)parameter, out var p))
             {
                 parsedParameter = p;
             }
-            return parsedParameter == (int)param;
+            return parsedParameter == (int)mode;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var param = (bool)value;
-            int parsedParameter = 0;
+            var isChecked = (bool)value;
+            int parsedParameter = (int)DisplayedProjectionsMode.Left;
             if (int.TryParse((string)parameter, out var p))
             {
                 parsedParameter = p;
             }
             DisplayedProjectionsMode display = DisplayedProjectionsMode.Both;
-            if (parsedParameter == 0 & param)
+            if (parsedParameter == (int)DisplayedProjectionsMode.Left & isChecked)
             {
                 display = DisplayedProjectionsMode.Left;
             }
-            else if(parsedParameter == 1 & param)
+            else if(parsedParameter == (int)DisplayedProjectionsMode.Right & isChecked)
             {
                 display = DisplayedProjectionsMode.Right;
             }
