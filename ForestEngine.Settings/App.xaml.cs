@@ -107,7 +107,7 @@ namespace ForestEngine.Settings
 
             var settingsServiceModel =
                 new SettingsServiceModel<SettingsModel>(
-                    Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.xml"));
+                    Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SharedConstants.SettingsFileName));
             var settingsModel = new SettingsModel();
             settingsServiceModel.Load(ref settingsModel);
 
@@ -138,7 +138,7 @@ namespace ForestEngine.Settings
                 return;
 
             _logger.Info("Storing settings...");
-            new SettingsServiceModel<SettingsModel>(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.xml"))
+            new SettingsServiceModel<SettingsModel>(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SharedConstants.SettingsFileName))
                 .Save(Settings);
 
             _logger.Info("Settings have been stored.");
