@@ -1,6 +1,6 @@
 namespace CymeRa.PlyParser.Interfaces
 {
-    public interface IStreamReader
+    public interface IReadable
     {
         bool Read(StreamReader reader);
     }

@@ -1,6 +1,6 @@
 namespace CymeRa.PlyParser.Interfaces
 {
-    public interface IStreamWriter
+    public interface IWriteable
     {
         bool Write(StreamWriter writer);
     }

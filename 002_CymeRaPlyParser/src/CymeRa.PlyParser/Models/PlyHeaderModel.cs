@@ -2,7 +2,7 @@ using CymeRa.PlyParser.Interfaces;
 
 namespace CymeRa.PlyParser.Models
 {
-    public class PlyHeaderModel : IErrorOutput, IStreamReader
+    public class PlyHeaderModel : IErrorOutput, IReadable
     {
         public string Format { get; set; } = string.Empty;
         public string Version { get; set; } = string.Empty;

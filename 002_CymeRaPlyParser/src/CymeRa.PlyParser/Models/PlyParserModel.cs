@@ -30,8 +30,8 @@ namespace CymeRa.PlyParser.Models
         public bool Save(PlyDataModel ply)
         {
             var result = true;
-            using var fss = File.Open(_path, FileMode.Create, FileAccess.Write);
-            if (!ply.Write(fss))
+            using var fs = File.Open(_path, FileMode.Create, FileAccess.Write);
+            if (!ply.Write(fs))
             {
                 _lastErrorText = ply.GetError();
                 result = false;
