@@ -42,7 +42,7 @@ public class Pc2ImageModel
 
         if(_settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left) || _settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right))
         {
-            var orderedVertices1 = vertices
+            var verticesByX = vertices
                 .OrderBy(p => p.X)
                 .ThenBy(p => p.Y)
                 .ThenBy(p => p.Z)
@@ -53,13 +53,13 @@ public class Pc2ImageModel
             int rMinDepth = int.MaxValue;
             int rMaxDepth = int.MinValue;
             float midX = sourceRoi.Min.X + sourceRoi.Size.X / 2;
-            int vertexCount = orderedVertices1.Count;
+            int vertexCount = verticesByX.Count;
             for (int i = 0; i < vertexCount; i++) // iterate orderedPoints increasing y, increasing z -> depth ascending order
             {
                 // process left view
                 if (_settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left))
                 {
-                    var v = orderedVertices1[i];
+                    var v = verticesByX[i];
                     int depth = (int)System.Math.Round(v.X - sourceRoi.Min.X);
                     int gridX = (int)System.Math.Round(v.Y - sourceRoi.Min.Y);
                     int gridY = (int)System.Math.Round(v.Z - sourceRoi.Min.Z);
@@ -82,7 +82,7 @@ public class Pc2ImageModel
                 // process right view
                 if (_settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right))
                 {
-                    var v = orderedVertices1[vertexCount - 1 - i];
+                    var v = verticesByX[vertexCount - 1 - i];
                     int depth = (int)System.Math.Round(sourceRoi.Max.X - v.X);
                     int gridX = (int)System.Math.Round(v.Y - sourceRoi.Min.Y);
                     int gridY = (int)System.Math.Round(v.Z - sourceRoi.Min.Z);
@@ -132,7 +132,7 @@ public class Pc2ImageModel
 
         if (_settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Top))
         {
-            var orderedVertices2 = vertices
+            var verticesByY = vertices
                 .OrderBy(p => p.Y)
                 .ThenBy(p => p.X)
                 .ThenBy(p => p.Z)
@@ -141,11 +141,11 @@ public class Pc2ImageModel
             minDepth = int.MaxValue;
             maxDepth = int.MinValue;
             float midY = sourceRoi.Min.Y + sourceRoi.Size.Y / 2;
-            int vertexCount = orderedVertices2.Count;
+            int vertexCount = verticesByY.Count;
             for (int i = 0; i < vertexCount; i++) // iterate orderedPoints increasing x, increasing z -> depth ascending order
             {
                 // process top view
-                var v = orderedVertices2[vertexCount - 1 - i];
+                var v = verticesByY[vertexCount - 1 - i];
                 int gridX = (int)System.Math.Round(v.X - sourceRoi.Min.X);
                 int depth = (int)System.Math.Round(sourceRoi.Max.Y - v.Y);
                 int gridY = (int)System.Math.Round(v.Z - sourceRoi.Min.Z);
@@ -206,9 +206,8 @@ public class Pc2ImageModel
         // copy pixels
         unsafe // row alineation with aspect ratio of 4
         {
-            nint ptr = bmp.GetPixels();
+            byte* pixelPtr = (byte*)bmp.GetPixels();
             int rowBytes = bmp.RowBytes;
-            byte* pixelPtr = (byte*)ptr;
             int initY = 0;
 
             // right view
@@ -219,12 +218,12 @@ public class Pc2ImageModel
                     {
                         Color c = _settings.BackgroundColor;
 
-                        var key1 = $"{x}:{lrSize - 1 - y}";
-                        if (rightDepths.ContainsKey(key1))
+                        var key = $"{x}:{lrSize - 1 - y}";
+                        if (rightDepths.ContainsKey(key))
                         {
                             if (_settings.UseDepthGradient)
                             {
-                                var depthNorm = rightDepths[key1].Depth; // [0f,1f]
+                                var depthNorm = rightDepths[key].Depth; // [0f,1f]
 
                                 // Map depth value to color
                                 SKColor rColor = SKColors.White;
@@ -238,11 +237,11 @@ public class Pc2ImageModel
                                     rColor = GrayColor(depthNorm);
                                 }
 
-                                c = Color.FromArgb(255, (int)rColor.Red, (int)rColor.Green, (int)rColor.Blue);
+                                c = Color.FromArgb(255, rColor.Red, rColor.Green, rColor.Blue);
                             }
                             else
                             {
-                                if (rightDepthColors.TryGetValue(key1, out var vertexColor)) c = vertexColor;
+                                if (rightDepthColors.TryGetValue(key, out var vertexColor)) c = vertexColor;
                             }
                         }
 
@@ -265,12 +264,12 @@ public class Pc2ImageModel
                     {
                         Color c = _settings.BackgroundColor;
 
-                        var key2 = $"{x}:{tSize - 1 - y}";
-                        if (topDepths.ContainsKey(key2))
+                        var key = $"{x}:{tSize - 1 - y}";
+                        if (topDepths.ContainsKey(key))
                         {
                             if (_settings.UseDepthGradient)
                             {
-                                var depthNorm = topDepths[key2].Depth; // [0f,1f]
+                                var depthNorm = topDepths[key].Depth; // [0f,1f]
 
                                 // Map depth value to color
                                 SKColor rColor = SKColors.White;
@@ -284,11 +283,11 @@ public class Pc2ImageModel
                                     rColor = GrayColor(depthNorm);
                                 }
 
-                                c = Color.FromArgb(255, (int)rColor.Red, (int)rColor.Green, (int)rColor.Blue);
+                                c = Color.FromArgb(255, rColor.Red, rColor.Green, rColor.Blue);
                             }
                             else
                             {
-                                if (topDepthColors.TryGetValue(key2, out var vertexColor)) c = vertexColor;
+                                if (topDepthColors.TryGetValue(key, out var vertexColor)) c = vertexColor;
                             }
                         }
 
@@ -311,12 +310,12 @@ public class Pc2ImageModel
                     {
                         Color c = _settings.BackgroundColor;
 
-                        var key0 = $"{x}:{lrSize - 1 - y}";
-                        if (leftDepths.ContainsKey(key0))
+                        var key = $"{x}:{lrSize - 1 - y}";
+                        if (leftDepths.ContainsKey(key))
                         {
                             if (_settings.UseDepthGradient) // use depth coloring
                             {
-                                var depthNorm = leftDepths[key0].Depth; // [0f,1f]
+                                var depthNorm = leftDepths[key].Depth; // [0f,1f]
 
                                 // Map depth value to color
                                 SKColor rColor = SKColors.White;
@@ -330,11 +329,11 @@ public class Pc2ImageModel
                                     rColor = GrayColor(depthNorm);
                                 }
 
-                                c = Color.FromArgb(255, (int)rColor.Red, (int)rColor.Green, (int)rColor.Blue);
+                                c = Color.FromArgb(255, rColor.Red, rColor.Green, rColor.Blue);
                             }
                             else // use vertex color
                             {
-                                if (leftDepthColors.TryGetValue(key0, out var vertexColor)) c = vertexColor;
+                                if (leftDepthColors.TryGetValue(key, out var vertexColor)) c = vertexColor;
                             }
                         }
 
@@ -391,9 +390,7 @@ public class Pc2ImageModel
         if (!vertices.Any())
             return boundingBox;
 
-        IEnumerable<Vector3> vs = vertices.Select(v => v.Vector);
-
-        return GetBoundingBox(vs);
+        return GetBoundingBox(vertices.Select(v => v.Vector));
     }
 
     // Grayscale gradient: t in [0,1]
@@ -422,7 +419,7 @@ public class Pc2ImageModel
 
     private (int r, int g, int b) RgbTuple(SKColor c)
     {
-        return ((int)c.Red, (int)c.Green, (int)c.Blue);
+        return (c.Red, c.Green, c.Blue);
     }
 
     private SKColor HsvToRgb(float h, float s, float v)
@@ -475,18 +472,16 @@ public class Pc2ImageModel
         {
             var x = depths[key].GridX;
             var y = depths[key].GridY;
-            var d = depths[key].Depth;
 
             for (int i = -smoother; i <= smoother; i++)
                 for (int j = -smoother; j <= smoother; j++)
                 {
                     int xi = x + i;
                     int yj = y + j;
-                    float dij = 0f;
 
                     var key2 = $"{xi}:{yj}";
                     if (!depths.ContainsKey(key2))
-                        depths.Add(key2, new Pc2ImageDepthModel() { GridX = xi, GridY = yj, Depth = dij });
+                        depths.Add(key2, new Pc2ImageDepthModel() { GridX = xi, GridY = yj, Depth = 0f });
                 }
         }
 
@@ -494,9 +489,8 @@ public class Pc2ImageModel
         {
             var x = depths[key].GridX;
             var y = depths[key].GridY;
-            var d = depths[key].Depth;
 
-            var maxJ = 0f;
+            var maxDepth = 0f;
 
             for (int i = -smoother; i <= smoother; i++)
                 for (int j = -smoother; j <= smoother; j++)
@@ -513,12 +507,12 @@ public class Pc2ImageModel
 
                     if (xi >= 0 && xi < maxX && yj >= 0 && yj < maxY) // no surrounded pixels set to 0
                     {
-                        if (dij > maxJ)
-                            maxJ = dij;
+                        if (dij > maxDepth)
+                            maxDepth = dij;
                     }
                 }
 
-            newDepths[key] = new Pc2ImageDepthModel { GridX = x, GridY = y, Depth = maxJ };
+            newDepths[key] = new Pc2ImageDepthModel { GridX = x, GridY = y, Depth = maxDepth };
         }
 
         return newDepths;
