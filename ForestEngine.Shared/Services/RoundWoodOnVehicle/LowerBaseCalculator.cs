@@ -20,44 +20,43 @@ public class LowerBaseCalculator
 
     public bool Calculate(List<Vector3> vertices, out LowerBaseCalculatorOutputModel output)
     {
-        var _result = true;
         output = new LowerBaseCalculatorOutputModel();
         output.Settings = _settings;
 
         var totalBoundingBox = vertices.GetBoundingBox();
         GetHistograms(vertices, output, totalBoundingBox);
-        if ((output.MinSideHistogram.Items.Any() || output.MaxSideHistogram.Items.Any()))
+        if (output.MinSideHistogram.Items.Any() || output.MaxSideHistogram.Items.Any())
         {
             if (!output.MinSideHistogram.Items.Any())
             {
                 output.Value = output.MaxSideHistogram.Items.Average(i => i.Value.Y);
-                return _result;
+                return true;
             }
             if (!output.MaxSideHistogram.Items.Any())
             {
                 output.Value = output.MinSideHistogram.Items.Average(i => i.Value.Y);
-                return _result;
+                return true;
             }
             output.Value += output.MinSideHistogram.Items.Average(i => i.Value.Y);
             output.Value += output.MaxSideHistogram.Items.Average(i => i.Value.Y);
             output.Value /= 2;
         }
 
-        return _result;
+        return true;
     }
     private void GetHistograms(List<Vector3> vertices, LowerBaseCalculatorOutputModel output, Range3Model roi)
     {
         var _range = new RangeModel
         {
-            Min = (float)_settings.MinRangeValue,
-            Max = (float)_settings.MaxRangeValue
+            Min = _settings.MinRangeValue,
+            Max = _settings.MaxRangeValue
         };
 
         var _sideOffset = roi.Size.X * _sideOffsetRatio;
         float _minSideMax = roi.Min.X + _sideOffset; // elavator chain head side
         float _maxSideMin = roi.Max.X - _sideOffset; // unload cylinders side
 
-        var _reOrderedForestEngine = vertices
+        var _reOrderedPoints = vertices
             .OrderBy(p => p.Z).ThenBy(p => p.X).ThenBy(p => p.Y);
 
         var _minSidePoints = new List<Vector3>();
@@ -67,10 +66,10 @@ public class LowerBaseCalculator
         float _maxSideMinHistogramValue = float.MaxValue;
         float _maxSideMaxHistogramValue = float.MinValue;
 
-        float _previousX = 0;
+        float _previousZ = 0;
         bool _isFirst = true;
         int _histogramIndex = 0;
-        foreach (var point in _reOrderedForestEngine)
+        foreach (var point in _reOrderedPoints)
         {
             float _y = point.Y;
             if (!_range.InRange(_y))
@@ -80,9 +79,9 @@ public class LowerBaseCalculator
 
             float _x = point.X;
             float _z = point.Z;
-            float _dx = _z - _previousX;
+            float _dz = _z - _previousZ;
 
-            if (_dx.CompareTo(0) <= 0 && !_isFirst)
+            if (_dz.CompareTo(0) <= 0 && !_isFirst)
             {
                 // same Z value
                 if (_x < _minSideMax)
@@ -100,12 +99,12 @@ public class LowerBaseCalculator
                 // Z chanded
                 if (_minSidePoints.Any())
                 {
-                    var _minSideHisthogram = _minSidePoints.GetPointNumberHistogram(Axis.Y);
-                    var _minBreakItem = GetHistogramBreakItem(_minSideHisthogram);
+                    var _minSideHistogram = _minSidePoints.GetPointNumberHistogram(Axis.Y);
+                    var _minBreakItem = GetHistogramBreakItem(_minSideHistogram);
                     output.MinSideHistogram.Items.Add(new HistogramItemModel
                     {
                         Index = _histogramIndex,
-                        Value = new Vector2(_previousX, _minBreakItem.X)
+                        Value = new Vector2(_previousZ, _minBreakItem.X)
                     });
                     if (_minSideMinHistogramValue > _minBreakItem.X)
                     {
@@ -118,12 +117,12 @@ public class LowerBaseCalculator
                 }
                 if (_maxSidePoints.Any())
                 {
-                    var _maxSideHisthogram = _maxSidePoints.GetPointNumberHistogram(Axis.Y);
-                    var _maxBreakItem = GetHistogramBreakItem(_maxSideHisthogram);
+                    var _maxSideHistogram = _maxSidePoints.GetPointNumberHistogram(Axis.Y);
+                    var _maxBreakItem = GetHistogramBreakItem(_maxSideHistogram);
                     output.MaxSideHistogram.Items.Add(new HistogramItemModel
                     {
                         Index = _histogramIndex,
-                        Value = new Vector2(_previousX, _maxBreakItem.X)
+                        Value = new Vector2(_previousZ, _maxBreakItem.X)
                     });
                     if (_maxSideMinHistogramValue > _maxBreakItem.X)
                     {
@@ -139,7 +138,7 @@ public class LowerBaseCalculator
                 _minSidePoints = new List<Vector3>();
                 _maxSidePoints = new List<Vector3>();
             }
-            _previousX = _z;
+            _previousZ = _z;
             _isFirst = false;
             if (_x < _minSideMax)
             {
@@ -152,12 +151,12 @@ public class LowerBaseCalculator
         }
         if (_minSidePoints.Any())
         {
-            var _lastMinSideHisthogram = _minSidePoints.GetPointNumberHistogram(Axis.Y);
-            var _lastMinBreakItem = GetHistogramBreakItem(_lastMinSideHisthogram);
+            var _lastMinSideHistogram = _minSidePoints.GetPointNumberHistogram(Axis.Y);
+            var _lastMinBreakItem = GetHistogramBreakItem(_lastMinSideHistogram);
             output.MinSideHistogram.Items.Add(new HistogramItemModel
             {
                 Index = _histogramIndex,
-                Value = new Vector2(_previousX, _lastMinBreakItem.X)
+                Value = new Vector2(_previousZ, _lastMinBreakItem.X)
             });
             if (_minSideMinHistogramValue > _lastMinBreakItem.X)
             {
@@ -170,12 +169,12 @@ public class LowerBaseCalculator
         }
         if (_maxSidePoints.Any())
         {
-            var _lastMaxSideHisthogram = _maxSidePoints.GetPointNumberHistogram(Axis.Y);
-            var _lastMaxBreakItem = GetHistogramBreakItem(_lastMaxSideHisthogram);
+            var _lastMaxSideHistogram = _maxSidePoints.GetPointNumberHistogram(Axis.Y);
+            var _lastMaxBreakItem = GetHistogramBreakItem(_lastMaxSideHistogram);
             output.MaxSideHistogram.Items.Add(new HistogramItemModel
             {
                 Index = _histogramIndex,
-                Value = new Vector2(_previousX, _lastMaxBreakItem.X)
+                Value = new Vector2(_previousZ, _lastMaxBreakItem.X)
             });
             if (_maxSideMinHistogramValue > _lastMaxBreakItem.X)
             {
