@@ -26,7 +26,6 @@ public class TrailerSplitter
     /// <returns>True if split is successful, otherwise false.</returns>
     public bool Split(List<Vector3> vertices, out TrailerSplitterOutputModel output)
     {
-        var result = true;
         output = new TrailerSplitterOutputModel();
         output.Settings = _settings;
         // Roi
@@ -34,7 +33,7 @@ public class TrailerSplitter
         // GetPackSplitData
         GetPackSplitData(vertices, output);
 
-        return result;
+        return true;
     }
 
     /// <summary>
@@ -49,22 +48,22 @@ public class TrailerSplitter
             return;
         }
 
-        var cutPointClout = GetCutPointCloud(vertices, output.Roi);
+        var cutPointCloud = GetCutPointCloud(vertices, output.Roi);
         output.SplitHistogramGroups = new Dictionary<int, List<HistogramModel>>();
         output.Ranges = new List<RangeModel>();
 
         HistogramModel? splitHistogram = null;
         if (_settings.SplitHistogramType == HistogramType.PointNumber || _settings.SplitHistogramType == HistogramType.MassSum)
         {
-            splitHistogram = GetPointNumberHistogram(cutPointClout, Axis.Z);
+            splitHistogram = GetPointNumberHistogram(cutPointCloud, Axis.Z);
         }
         else if (_settings.SplitHistogramType == HistogramType.ConvexPerimeter)
         {
-            splitHistogram = GetConvexPerimeterHistogram(cutPointClout, Axis.Z);
+            splitHistogram = GetConvexPerimeterHistogram(cutPointCloud, Axis.Z);
         }
         else if (_settings.SplitHistogramType == HistogramType.PointDensity)
         {
-            splitHistogram = GetPointDensityHistogram(cutPointClout, Axis.Z, Axis.Y);
+            splitHistogram = GetPointDensityHistogram(cutPointCloud, Axis.Z, Axis.Y);
         }
 
         if (splitHistogram != null)
@@ -141,7 +140,7 @@ public class TrailerSplitter
                 .ToList();
         }
 
-        var result1 = 0;
+        var currentVerticesCount = 0;
         var step = 0f;
         var stepStart = true;
         float maxVertices = float.MinValue;
@@ -172,21 +171,21 @@ public class TrailerSplitter
                 {
                     var model = new HistogramItemModel()
                     {
-                        Value = new(step + stepThreshold / 2, result1),
+                        Value = new(step + stepThreshold / 2, currentVerticesCount),
                         Index = index++
                     };
                     result.Items.Add(model);
-                    if (maxVertices < result1)
+                    if (maxVertices < currentVerticesCount)
                     {
-                        maxVertices = result1;
+                        maxVertices = currentVerticesCount;
                     }
-                    if (minVertices > result1)
+                    if (minVertices > currentVerticesCount)
                     {
-                        minVertices = result1;
+                        minVertices = currentVerticesCount;
                     }
                 }
 
-                result1 = 0;
+                currentVerticesCount = 0;
                 step = stepLocal;
                 if (stepThreshold.CompareTo(default(float)) > 0)
                 {
@@ -195,22 +194,22 @@ public class TrailerSplitter
                 stepStart = false;
             }
 
-            result1++;
+            currentVerticesCount++;
         }
 
         var lastModel = new HistogramItemModel()
         {
-            Value = new(step + stepThreshold / 2, result1),
+            Value = new(step + stepThreshold / 2, currentVerticesCount),
             Index = index++
         };
         result.Items.Add(lastModel);
-        if (maxVertices < result1)
+        if (maxVertices < currentVerticesCount)
         {
-            maxVertices = result1;
+            maxVertices = currentVerticesCount;
         }
-        if (minVertices > result1)
+        if (minVertices > currentVerticesCount)
         {
-            minVertices = result1;
+            minVertices = currentVerticesCount;
         }
         result.Max = maxVertices;
         result.Min = minVertices;
@@ -443,8 +442,8 @@ public class TrailerSplitter
         float minVertices = float.MaxValue;
         var index = 0;
         var heightList = new List<float>();
-        float stepMin = float.MaxValue;
-        float stepMax = float.MinValue;
+        float secondMin = float.MaxValue;
+        float secondMax = float.MinValue;
         float heightMax = float.MinValue;
         float heightMin = float.MaxValue;
         foreach (var vertex in sortedVertices)
@@ -480,21 +479,21 @@ public class TrailerSplitter
             }
 
             currentVerticesCount++;
-            stepMin = System.Math.Min(stepMin, secondValue);
-            stepMax = System.Math.Max(stepMax, secondValue);
+            secondMin = System.Math.Min(secondMin, secondValue);
+            secondMax = System.Math.Max(secondMax, secondValue);
             heightMin = System.Math.Min(heightMin, heightValue);
             heightMax = System.Math.Max(heightMax, heightValue);
         }
 
-        var model2 = new HistogramItemModel()
+        var lastModel = new HistogramItemModel()
         {
             Value = new(step + stepThreshold / 2, currentVerticesCount),
             Index = index++
         };
-        result.Items.Add(model2);
+        result.Items.Add(lastModel);
         heightList.Add(heightMax - heightMin);
 
-        var secondRange = stepMax - stepMin;
+        var secondRange = secondMax - secondMin;
         var listCount = result.Items.Count;
         for (int i = 0; i < listCount; i++)
         {

@@ -28,13 +28,12 @@ namespace ForestEngine.Shared.Services.RoundWoodOnVehicle
         #region Methods
         public bool Recognize(List<Vector3> vertices, out RailRecognizerOutputModel output)
         {
-            bool result = true;
             output = new RailRecognizerOutputModel();
             output.Settings = _settings;
             Range3Model boundingBox = vertices.GetBoundingBox();
 
             GetRailsHistogram(vertices, output, boundingBox);
-            return result;
+            return true;
         }
 
 
@@ -150,28 +149,28 @@ namespace ForestEngine.Shared.Services.RoundWoodOnVehicle
                 }
             }
             //Данные о левом или правом боке насыпи готовы, теперь строим гистограмму
-            Dictionary<int, List<Vector2>> ziyix = new Dictionary<int, List<Vector2>>();
+            Dictionary<int, List<Vector2>> pointsByZ = new Dictionary<int, List<Vector2>>();
             foreach (Vector3 v in inputPoints)
             {
                 float x = v.X;
                 float z = v.Z;
                 int intZ = (int)(Math.Round(z, 1) * 10);
-                if (ziyix.ContainsKey(intZ))
+                if (pointsByZ.ContainsKey(intZ))
                 {
-                    ziyix[intZ].Add(new Vector2(z, x));
+                    pointsByZ[intZ].Add(new Vector2(z, x));
                 }
                 else
                 {
-                    ziyix.Add(intZ, new List<Vector2>() { new Vector2(z, x) });
+                    pointsByZ.Add(intZ, new List<Vector2>() { new Vector2(z, x) });
                 }
             }
-            List<int> Zs = ziyix.Keys.ToList();
+            List<int> Zs = pointsByZ.Keys.ToList();
             int index = 0;
             foreach (int key in Zs)
             {
-                List<Vector2> points = ziyix[key];
-                float aveZ = (float)points.Average(v => v.X);
-                float aveX = (float)points.Average(v => v.Y);
+                List<Vector2> points = pointsByZ[key];
+                float aveZ = points.Average(v => v.X);
+                float aveX = points.Average(v => v.Y);
 
                 float rSquared = 0;
                 if (rSquareds.ContainsKey(key))

@@ -25,8 +25,6 @@ public class StackSplitter
 
    public bool Split(List<Vector3> vertices, out StackSplitterOutputModel output)
    {
-      bool result = true;
-
       output = new StackSplitterOutputModel();
 
       output.Settings = _settings;
@@ -35,7 +33,7 @@ public class StackSplitter
       output.NominalLengths = _nominalLengths;
       GetPackSplitData(vertices, output);
 
-      return result;
+      return true;
    }
 
    private void CalculateNominalLengths()
@@ -88,18 +86,17 @@ public class StackSplitter
    private List<Vector3> GetCutPointCloud(List<Vector3> vertices, Range3Model roi)
    {
       var  result    = new List<Vector3>();
-      bool anyPoints = vertices.Any();
 
-      if (!anyPoints)
+      if (!vertices.Any())
       {
          return result;
       }
 
-      var roiHieght   = roi.Min.Y + (roi.Size.Y * _settings.SplitHeightRatio);
+      var roiHeight   = roi.Min.Y + (roi.Size.Y * _settings.SplitHeightRatio);
 
       foreach (var vertex in vertices)
       {
-         if (vertex.Y > roiHieght)
+         if (vertex.Y > roiHeight)
          {
             result.Add(vertex);
          }
@@ -320,11 +317,11 @@ public class StackSplitter
    {
       var stackRanges = new List<StackRangeModel>();
       var sortedRanges = output.StackRanges.OrderBy(r => r.Min).ToList();
-      var range = sortedRanges.Count;
+      var rangeCount = sortedRanges.Count;
       var bottomRange = new RangeModel();
       var bottomIndices = new List<int>();
 
-      for (var r = 0; r < range; r++)
+      for (var r = 0; r < rangeCount; r++)
       {
          var stackRange = sortedRanges[r];
          var newHistogram = GetHistogramSegment(histogram, stackRange);
@@ -354,7 +351,7 @@ public class StackSplitter
       var topRange   = new RangeModel();
       var topIndices = new List<int>();
 
-      for (var r = range - 1; r >= 0; r--)
+      for (var r = rangeCount - 1; r >= 0; r--)
       {
          var stackRange = sortedRanges[r];
          var newHistogram = GetHistogramSegment(histogram, stackRange);
@@ -381,7 +378,7 @@ public class StackSplitter
          });
       }
 
-      for (var r = 0; r < range; r++)
+      for (var r = 0; r < rangeCount; r++)
       {
          var stackRange = sortedRanges[r];
 
