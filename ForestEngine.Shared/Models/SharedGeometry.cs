@@ -74,7 +74,7 @@ namespace ForestEngine.Shared.Models
             }
             return GetBoundingBox(vertices.Select(v => v.Vector));
         }
-        public static List<NominalSizeModel> GetNominalLengthsByTemplate(string template, int nomilalLengthDelta)
+        public static List<NominalSizeModel> GetNominalLengthsByTemplate(string template, int nominalLengthDelta)
         {
             var returnLengths = new List<NominalSizeModel>();
             var templateParameters = template.Split(",", StringSplitOptions.RemoveEmptyEntries);
@@ -90,12 +90,12 @@ namespace ForestEngine.Shared.Models
             for (var i = 0; i < n; i++)
             {
                 var nominal = values[i];
-                var min = nominal - nomilalLengthDelta;
+                var min = nominal - nominalLengthDelta;
                 if (i > 0)
                 {
                     min = nominal - (nominal - values[i - 1]) / 2;
                 }
-                var max = nominal + nomilalLengthDelta;
+                var max = nominal + nominalLengthDelta;
                 if (i < n - 1)
                 {
                     max = nominal + (values[i + 1] - nominal) / 2;
@@ -181,17 +181,17 @@ namespace ForestEngine.Shared.Models
             var LowerRail = (float?)railLower.GetMedian() ?? 0;
             var MinLower = LowerRail;
             var MaxLower = LowerRail + railsDelta;
-            var targetZRaange = new RangeModel()
+            var targetZRange = new RangeModel()
             {
                 Min = range.Min + range.Size / 3,
                 Max = range.Max - range.Size / 3,
             };
             var bestLowerPositions = new List<float>();
-            var orderdVertices = stackVertices.OrderBy(v => v.Z);
+            var orderedVertices = stackVertices.OrderBy(v => v.Z);
             var contourVertices = new List<Vector2>();
             var tmpEdgeRow = 0f;
             var firstEdgeFlag = true;
-            foreach (var item in orderdVertices)
+            foreach (var item in orderedVertices)
             {
                 var itemY = item.Y;
                 if (itemY < MinLower || itemY > MaxLower)
@@ -200,7 +200,7 @@ namespace ForestEngine.Shared.Models
                 }
 
                 var itemZ = item.Z;
-                if (targetZRaange.InRange(itemZ) is false)
+                if (targetZRange.InRange(itemZ) is false)
                 {
                     continue;
                 }
@@ -220,7 +220,7 @@ namespace ForestEngine.Shared.Models
                 }
                 contourVertices.Add(new Vector2(item.X, item.Y));
             }
-            if (contourVertices.Any() && contourVertices.Any())
+            if (contourVertices.Any())
             {
                 var lowerBase = GetLowerBaseBestPosition(contourVertices);
                 bestLowerPositions.Add(lowerBase);
@@ -411,25 +411,25 @@ namespace ForestEngine.Shared.Models
                 var valueZ = vertex.Z;
 
                 var tmpValuePosition = 0f;
-                var vvX = 0f;
-                var vvY = 0f;
+                var sectionX = 0f;
+                var sectionY = 0f;
                 if (histogramAxis == Axis.X)
                 {
                     tmpValuePosition = valueX;
-                    vvX = valueZ;
-                    vvY = valueY;
+                    sectionX = valueZ;
+                    sectionY = valueY;
                 }
                 else if (histogramAxis == Axis.Y)
                 {
                     tmpValuePosition = valueY;
-                    vvX = valueZ;
-                    vvY = valueX;
+                    sectionX = valueZ;
+                    sectionY = valueX;
                 }
                 else if (histogramAxis == Axis.Z)
                 {
                     tmpValuePosition = valueZ;
-                    vvX = valueX;
-                    vvY = valueY;
+                    sectionX = valueX;
+                    sectionY = valueY;
                 }
                 var diff = tmpValuePosition - tmpValue;
                 if (diff.CompareTo(stepThreshold) > 0 || tmpFlag)
@@ -477,7 +477,7 @@ namespace ForestEngine.Shared.Models
                     }
                     tmpFlag = false;
                 }
-                stackSection.Add(new Vector2(vvX, vvY));
+                stackSection.Add(new Vector2(sectionX, sectionY));
             }
             var hullPointsLast = GrahamScan.ComputeConvexHull(stackSection);
             var hullSizeLast = hullPointsLast.Count;
@@ -519,17 +519,17 @@ namespace ForestEngine.Shared.Models
         {
             var histogram = new HistogramModel();
             var v = vertices;
-            var zAxis = Axis.X;
+            var widthAxis = Axis.X;
             if (histogramAxis == Axis.X)//XY
             {
                 v = vertices.OrderBy(v => v.X).ThenBy(v => v.Z).ThenBy(v => v.Y).ToList();
                 if (heightAxis == Axis.Y)
                 {
-                    zAxis = Axis.Z;
+                    widthAxis = Axis.Z;
                 }
                 else
                 {
-                    zAxis = Axis.Y;
+                    widthAxis = Axis.Y;
                 }
             }
             else if (histogramAxis == Axis.Y)//YZ
@@ -537,11 +537,11 @@ namespace ForestEngine.Shared.Models
                 v = vertices.OrderBy(v => v.Y).ThenBy(v => v.Z).ThenBy(v => v.X).ToList();
                 if (heightAxis == Axis.X)
                 {
-                    zAxis = Axis.Z;
+                    widthAxis = Axis.Z;
                 }
                 else
                 {
-                    zAxis = Axis.X;
+                    widthAxis = Axis.X;
                 }
             }
             else if (histogramAxis == Axis.Z)//XZ
@@ -549,11 +549,11 @@ namespace ForestEngine.Shared.Models
                 v = vertices.OrderBy(v => v.Z).ThenBy(v => v.X).ThenBy(v => v.Y).ToList();
                 if (heightAxis == Axis.Y)
                 {
-                    zAxis = Axis.X;
+                    widthAxis = Axis.X;
                 }
                 else
                 {
-                    zAxis = Axis.Y;
+                    widthAxis = Axis.Y;
                 }
             }
 
@@ -564,7 +564,7 @@ namespace ForestEngine.Shared.Models
             var histogramMin = float.MaxValue;
             var itemIndex = 0;
 
-            var valuesX = new List<float>();
+            var sectionHeights = new List<float>();
 
             var stackMaxX = float.MinValue;
             var stackMinX = float.MaxValue;
@@ -573,7 +573,7 @@ namespace ForestEngine.Shared.Models
             foreach (var vertex in v)
             {
                 var value = GetVertexAxisValue(vertex, histogramAxis);
-                var valueX = GetVertexAxisValue(vertex, zAxis);
+                var valueX = GetVertexAxisValue(vertex, widthAxis);
                 var valueZ = GetVertexAxisValue(vertex, heightAxis);
 
                 var diff = value - tmpValue;
@@ -587,7 +587,7 @@ namespace ForestEngine.Shared.Models
                             Value = new Vector2(centerTmpValue, tmpCount),
                             Index = itemIndex++
                         });
-                        valuesX.Add(tmpStackMaxZ - tmpStackMinZ);
+                        sectionHeights.Add(tmpStackMaxZ - tmpStackMinZ);
                     }
                     tmpCount = 0;
                     tmpStackMinZ = float.MaxValue;
@@ -612,14 +612,14 @@ namespace ForestEngine.Shared.Models
                 Value = new Vector2(centerValue, tmpCount),
                 Index = itemIndex++
             });
-            valuesX.Add(tmpStackMaxZ - tmpStackMinZ);
+            sectionHeights.Add(tmpStackMaxZ - tmpStackMinZ);
 
             var wx = (stackMaxX - stackMinX);
 
             for (var i = 0; i < itemIndex; ++i)
             {
                 var xx = histogram.Items[i].Value.X;
-                var yy = histogram.Items[i].Value.Y / (wx + 2 * valuesX[i]);
+                var yy = histogram.Items[i].Value.Y / (wx + 2 * sectionHeights[i]);
                 histogram.Items[i].Value = new Vector2(xx, yy);
                 if (histogramMax < yy)
                 {

@@ -19,7 +19,7 @@ public class ResultModel : INotifyPropertyChanged, ICloneable
     #endregion INotifyPropertyChanged Members
 
     private ObservableCollection<StackModel> _stacks;
-    private ObservableCollection<RailModel> _rais;
+    private ObservableCollection<RailModel> _rails;
     private ManualActions _manualActions;
 
     public ObservableCollection<StackModel> Stacks
@@ -30,8 +30,8 @@ public class ResultModel : INotifyPropertyChanged, ICloneable
 
     public ObservableCollection<RailModel> Rails
     {
-        get => _rais;
-        set { _rais = value; OnPropertyChanged(); }
+        get => _rails;
+        set { _rails = value; OnPropertyChanged(); }
     }
 
     public ManualActions ManualActions
@@ -43,7 +43,7 @@ public class ResultModel : INotifyPropertyChanged, ICloneable
     public ResultModel()
     {
         _stacks = new ObservableCollection<StackModel>();
-        _rais = new ObservableCollection<RailModel>();
+        _rails = new ObservableCollection<RailModel>();
         _manualActions = new ManualActions();
     }
 
@@ -55,7 +55,7 @@ public class ResultModel : INotifyPropertyChanged, ICloneable
             stacks.Add((StackModel)stack.Clone());
         }
         var rails = new ObservableCollection<RailModel>();
-        foreach (var rail in _rais)
+        foreach (var rail in _rails)
         {
             rails.Add((RailModel)rail.Clone());
         }
