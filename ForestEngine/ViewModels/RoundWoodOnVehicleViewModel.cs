@@ -687,7 +687,7 @@ namespace ForestEngine.ViewModels
             {
                 _initialVertices.Add(new ColoredVector3
                 {
-                    Vector = new Vector3((float)vertex.X, (float)vertex.Y, (float)vertex.Z),
+                    Vector = new Vector3(vertex.X, vertex.Y, vertex.Z),
                     Color = Color.FromArgb(vertex.Alpha, vertex.Red, vertex.Green, vertex.Blue)
                 });
             }
@@ -728,13 +728,6 @@ namespace ForestEngine.ViewModels
             stackSplitter.Split(vertices, out StackSplitterOutputModel stacksData);
             _nominalLengths = stacksData.NominalLengths;
 
-            RailRecognizer railRecognizer = new RailRecognizer(new RailRecognizerSettingsModel
-            {
-                RailsDetectionHeightRatio = _settings.RailRecognizerSettings.RailsDetectionHeightRatio,
-                RailsDetectionAreaWidth = _settings.RailRecognizerSettings.RailsDetectionAreaWidth,
-                RailThreshold = _settings.RailRecognizerSettings.RailThreshold
-            });
-
             if (stacksData != null)
                 stacks = stacksData.StackRanges;
 
@@ -750,9 +743,7 @@ namespace ForestEngine.ViewModels
             StacksModel? dataMarkups = XmlHelperModel<StacksModel>.LoadFromFile(path);
             if (dataMarkups == null) return stackBounds;
 
-            stackBounds = dataMarkups.Stacks;
-
-            return stackBounds;
+            return dataMarkups.Stacks;
         }
 
         // Рассчитывает объем и визуализирует результат
@@ -988,16 +979,16 @@ namespace ForestEngine.ViewModels
                 double cellMin_mm_y = gridSize * (int)Math.Floor(y / gridSize);
                 double cellMin_mm_z = gridSize * (int)Math.Floor(z / gridSize);
                 Vector3 gridCenter = new Vector3((float)(cellMin_mm_x + gridSize / 2), (float)(cellMin_mm_y + gridSize / 2), (float)(cellMin_mm_z + gridSize / 2));
-                double dis = (vertex.X - gridCenter.X) * (vertex.X - gridCenter.X) + (vertex.Y - gridCenter.Y) * (vertex.Y - gridCenter.Y) + (vertex.Z - gridCenter.Z) * (vertex.Z - gridCenter.Z);
+                double squaredDistance = (vertex.X - gridCenter.X) * (vertex.X - gridCenter.X) + (vertex.Y - gridCenter.Y) * (vertex.Y - gridCenter.Y) + (vertex.Z - gridCenter.Z) * (vertex.Z - gridCenter.Z);
                 GridColoredVector3 gridVertex = new GridColoredVector3
                 {
                     Origin = vertex,
-                    SquaredDistanceFromGridCenter = dis
+                    SquaredDistanceFromGridCenter = squaredDistance
                 };
                 if (preNormalizedCloudDictionary.ContainsKey(gridCenter))
                 {
-                    GridColoredVector3 disVertex = preNormalizedCloudDictionary[gridCenter];
-                    if (dis < disVertex.SquaredDistanceFromGridCenter)
+                    GridColoredVector3 storedVertex = preNormalizedCloudDictionary[gridCenter];
+                    if (squaredDistance < storedVertex.SquaredDistanceFromGridCenter)
                         preNormalizedCloudDictionary[gridCenter] = gridVertex;
                     continue;
                 }
@@ -1006,18 +997,18 @@ namespace ForestEngine.ViewModels
             }
     
             // нормализация облака по сетке путем относительного удаления точек от центра тяжести точек
-            List<Vector3> vertices0 = preNormalizedCloudDictionary.Keys.ToList().OrderBy(v => v.Z).ThenBy(v => v.X).ThenBy(v => v.Y).ToList();
-            List<Vector3> vertices1 = [];
+            List<Vector3> gridCenters = preNormalizedCloudDictionary.Keys.ToList().OrderBy(v => v.Z).ThenBy(v => v.X).ThenBy(v => v.Y).ToList();
+            List<Vector3> plateVertices = [];
             float plateCurrent = 0;
             bool isFirst = true;
-            foreach (Vector3 vertex in vertices0)
+            foreach (Vector3 vertex in gridCenters)
             {
                 float plate = vertex.Z;
                 if (plate > plateCurrent || isFirst)
                 {
                     if (!isFirst)
                     {
-                        List<Vector3> outlineContour = GetOutlineVertices(vertices1);
+                        List<Vector3> outlineContour = GetOutlineVertices(plateVertices);
                         foreach (Vector3 outlineVertex in outlineContour)
                             result.Add(new ColoredVector3
                             {
@@ -1025,18 +1016,18 @@ namespace ForestEngine.ViewModels
                                 Color = preNormalizedCloudDictionary[outlineVertex].Origin.Color
                             });
 
-                        vertices1 = [];
+                        plateVertices = [];
                     }
                     
                     isFirst = false;
                     plateCurrent = plate;
                 }
-                vertices1.Add(vertex);
+                plateVertices.Add(vertex);
             }
                 
-            if (vertices1.Any())
+            if (plateVertices.Any())
             {
-                List<Vector3> outlineContour = GetOutlineVertices(vertices1);
+                List<Vector3> outlineContour = GetOutlineVertices(plateVertices);
                 foreach (Vector3 outlineVertex in outlineContour)
                     result.Add(preNormalizedCloudDictionary[outlineVertex].Origin);
             }
@@ -1096,7 +1087,7 @@ namespace ForestEngine.ViewModels
         {
             if (!vertices.Any()) return;
 
-            Pc2ImageModel cloud2Image0 = new Pc2ImageModel(new Pc2ImageSettingsModel
+            Pc2ImageModel leftCloud2Image = new Pc2ImageModel(new Pc2ImageSettingsModel
             {
                 SelectedLayoutFlags = SelectedLayout.Left,
                 InversedLayoutFlags = InversedLayout.None,
@@ -1106,10 +1097,10 @@ namespace ForestEngine.ViewModels
                 DepthGradientStyle = DepthGradientStyle.Grayscale,
                 SmoothDepthGradient = true,
             });
-            cloud2Image0.Convert(vertices, out Pc2ImageOutputModel leftPc2ImageData);
+            leftCloud2Image.Convert(vertices, out Pc2ImageOutputModel leftPc2ImageData);
             _pc2ImageLeftData = leftPc2ImageData;
 
-            Pc2ImageModel cloud2Image1 = new Pc2ImageModel(new Pc2ImageSettingsModel
+            Pc2ImageModel rightCloud2Image = new Pc2ImageModel(new Pc2ImageSettingsModel
             {
                 SelectedLayoutFlags = SelectedLayout.Right,
                 InversedLayoutFlags = InversedLayout.None,
@@ -1119,7 +1110,7 @@ namespace ForestEngine.ViewModels
                 DepthGradientStyle = DepthGradientStyle.Grayscale,
                 SmoothDepthGradient = true,
             });
-            cloud2Image1.Convert(vertices, out Pc2ImageOutputModel rightPc2ImageData);
+            rightCloud2Image.Convert(vertices, out Pc2ImageOutputModel rightPc2ImageData);
             _pc2ImageRightData = rightPc2ImageData;
 
             UpdateProjections();
@@ -1162,20 +1153,20 @@ namespace ForestEngine.ViewModels
 
             foreach (ColoredVector3 vertex in vertices)
             {
-                bool status = false;
-                int counter = 0;
+                bool inStack = false;
+                int stackIndex = 0;
                 foreach (StackModel stack in ProcessResult.Stacks)
                 {
                     if (stack.Range.InRange(vertex.Z) && vertex.Y >= stack.LowerBaseLevel)
                     {
-                        status = true;
+                        inStack = true;
                         break;
                     }
 
-                    counter++;
+                    stackIndex++;
                 }
 
-                if (!status)
+                if (!inStack)
                     continue;
 
                 bool removedByRailDistance = false;
@@ -1191,10 +1182,10 @@ namespace ForestEngine.ViewModels
                 if (removedByRailDistance)
                     continue;
 
-                if (verticesPerStack.ContainsKey(counter))
-                    verticesPerStack[counter].Add(vertex.Vector);
+                if (verticesPerStack.ContainsKey(stackIndex))
+                    verticesPerStack[stackIndex].Add(vertex.Vector);
                 else
-                    verticesPerStack.Add(counter, [vertex.Vector]);
+                    verticesPerStack.Add(stackIndex, [vertex.Vector]);
             }
 
             _measuredStackContours = [];
@@ -1232,15 +1223,14 @@ namespace ForestEngine.ViewModels
                     {
                         if (!isFirst)
                         {
-                            List<Vector2> tempVertices = contourVertices;
-                            Range2Model contourBoundingBox = SharedGeometry.GetBoundingBox(tempVertices);
+                            Range2Model contourBoundingBox = SharedGeometry.GetBoundingBox(contourVertices);
                             MeasuredContour measuredContour = new MeasuredContour
                             {
-                                Vertices = tempVertices,
+                                Vertices = contourVertices,
                                 Position = plateCurrent
                             };
 
-                            var widthSections = GetWidthSectionRanges(tempVertices, contourBoundingBox);
+                            var widthSections = GetWidthSectionRanges(contourVertices, contourBoundingBox);
                             if (widthSections.Any())
                             {
                                 foreach (var widthSection in widthSections)
@@ -1277,16 +1267,15 @@ namespace ForestEngine.ViewModels
 
                 if (contourVertices.Any())
                 {
-                    List<Vector2> tempVertices = contourVertices;
-                    Range2Model contourBoundingBox = SharedGeometry.GetBoundingBox(tempVertices);
+                    Range2Model contourBoundingBox = SharedGeometry.GetBoundingBox(contourVertices);
                     MeasuredContour measuredContour = new MeasuredContour
                     {
-                        Vertices = tempVertices,
+                        Vertices = contourVertices,
                         Position = plateCurrent
                     };
                     measuredContours.Add(measuredContour);
 
-                    var widthSections = GetWidthSectionRanges(tempVertices, contourBoundingBox);
+                    var widthSections = GetWidthSectionRanges(contourVertices, contourBoundingBox);
                     if (widthSections.Any())
                     {
                         foreach (var widthSection in widthSections)
@@ -1298,7 +1287,7 @@ namespace ForestEngine.ViewModels
                         measuredContour.WidthSections = widthSections;
                     }
 
-                    var heightSections = GetHeightSectionRanges(tempVertices, contourBoundingBox, lowerBaseValue);
+                    var heightSections = GetHeightSectionRanges(contourVertices, contourBoundingBox, lowerBaseValue);
                     if (heightSections.Any())
                     {
                         foreach (var heightSection in heightSections)
@@ -1313,14 +1302,14 @@ namespace ForestEngine.ViewModels
 
                 // фильтр для ширины
                 const float range = 2;
-                int allMeasurementWidths0 = measuredContours.Count;
+                int contourCount = measuredContours.Count;
                 int allMeasurementWidths = widths.Count;
                 if (allMeasurementWidths > 0)
                 {
                     float avgStackWidth = stackWidthTotal / allMeasurementWidths;
                     double sd = Math.Sqrt(widths.Sum(s => (s - avgStackWidth) * (s - avgStackWidth)) / allMeasurementWidths);
                     List<float> avgStackWidths = [];
-                    for (int i = 0; i < allMeasurementWidths0; i++)
+                    for (int i = 0; i < contourCount; i++)
                     {
                         MeasuredContour measureItem = measuredContours[i];
                         float localStackWidth = 0;
@@ -1358,39 +1347,39 @@ namespace ForestEngine.ViewModels
                 int allMeasurementHeights = heights.Count;
                 if (allMeasurementHeights > 0)
                 {
-                    float avgStackHeigth = stackHeightTotal / allMeasurementHeights;
-                    double sd = Math.Sqrt(heights.Sum(s => (s - avgStackHeigth) * (s - avgStackHeigth)) / allMeasurementHeights);
-                    List<float> avgStackWidths = [];
-                    for (int i = 0; i < allMeasurementWidths0; i++)
+                    float avgStackHeight = stackHeightTotal / allMeasurementHeights;
+                    double sd = Math.Sqrt(heights.Sum(s => (s - avgStackHeight) * (s - avgStackHeight)) / allMeasurementHeights);
+                    List<float> avgStackHeights = [];
+                    for (int i = 0; i < contourCount; i++)
                     {
                         MeasuredContour measureItem = measuredContours[i];
-                        float localStackWidth = 0;
-                        int stackWidthCounter = 0;
+                        float localStackHeight = 0;
+                        int stackHeightCounter = 0;
                         List<RectangleF> heightSectionFiltered = [];
                         foreach (RectangleF heightSection in measureItem.HeightSections)
                         {
-                            float deviation = Math.Abs(heightSection.Height - avgStackHeigth);
+                            float deviation = Math.Abs(heightSection.Height - avgStackHeight);
                             if (!(deviation > sd * range))
                             {
-                                localStackWidth += heightSection.Height;
-                                stackWidthCounter++;
+                                localStackHeight += heightSection.Height;
+                                stackHeightCounter++;
                                 heightSectionFiltered.Add(heightSection);
                             }
                         }
 
-                        if (stackWidthCounter > 0)
+                        if (stackHeightCounter > 0)
                         {
-                            avgStackWidths.Add(localStackWidth / stackWidthCounter);
+                            avgStackHeights.Add(localStackHeight / stackHeightCounter);
                         }
 
                         measureItem.HeightSections = heightSectionFiltered;
                     }
 
-                    if (avgStackWidths.Any())
+                    if (avgStackHeights.Any())
                     {
                         if (App.Options?.Access != AccessMode.View)
                         {
-                            ProcessResult.Stacks[index].Measure.Height = Math.Round(avgStackWidths.Average());
+                            ProcessResult.Stacks[index].Measure.Height = Math.Round(avgStackHeights.Average());
                         }
                     }
                 }
@@ -1462,20 +1451,20 @@ namespace ForestEngine.ViewModels
             {
                 float studyValue = minOrigin + studyIndex * step;
                 RectangleF section = new RectangleF { X = studyValue, Width = step };
-                float studyMin = float.MinValue;
+                float studyMax = float.MinValue;
                 while (index < count)
                 {
                     Vector2 vertex = orderedVertices[index];
                     index++;
                     float value = vertex.X;
                     float height = vertex.Y;
-                    if (height > studyMin) studyMin = height;
+                    if (height > studyMax) studyMax = height;
 
                     if ((value - studyValue).CompareTo(step) <= 0 && index != count - 1)
                         continue;
 
-                    section.Y = studyMin;
-                    section.Height = (studyMin - lowerBaseValue);
+                    section.Y = studyMax;
+                    section.Height = (studyMax - lowerBaseValue);
                     if (index < count - 1)
                     {
                         index--;
