@@ -21,7 +21,7 @@ using System.Windows.Media.Imaging;
 namespace ForestEngine.ViewModels;
 
 /// <summary>
-/// The view model for <see cref="Views.RoundWoodOnVehicle.RoundWoodOnVehicleProjections"/> implementation.
+/// The view model for <see cref="Views.RoundWoodOnVehicleProjectionsView"/> implementation.
 /// </summary>
 public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
 {
@@ -310,20 +310,20 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
 
             var stacks = _processResult.Stacks;
             var newRange = new RangeModel { Min = _currentMousePosition.X, Max = float.MaxValue };
-            float newSubstrateLavel = AddedStackDefaultLowerBase;
+            float newLowerBaseLevel = AddedStackDefaultLowerBase;
             foreach (var stack in stacks)
             {
                 if (stack.Range.Min > _currentMousePosition.X && newRange.Max > stack.Range.Min)
                 {
                     newRange.Max = stack.Range.Min - 1;
-                    newSubstrateLavel = stack.LowerBaseLevel;
+                    newLowerBaseLevel = stack.LowerBaseLevel;
                     break;
                 }
             }
 
             newRange.Max = Math.Min(newRange.Max, newRange.Min + AddedStackDefaultLength);
             newRange.Max = Math.Min(newRange.Max, pc2ImageData.Image.Width - 1);
-            var newStack = new StackModel { Range = newRange, LowerBaseLevel = newSubstrateLavel };
+            var newStack = new StackModel { Range = newRange, LowerBaseLevel = newLowerBaseLevel };
             var stackIndex = GetStackIndex(_processResult.Stacks, newStack);
             _processResult.Stacks.Add(newStack);
             _processResult.ManualActions.Add(new ManualAction { StackIndex = stackIndex, ActionType = ManualActionType.AddStack });
@@ -522,12 +522,12 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
         var stylesSettings = App.RoundWoodOnVehicleSettings.StylesSettings;
 
         var imgWidth = pc2ImageData.Image.Width;
-        var railsCount = 1;
+        var sideViewsCount = 1;
         if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right) && pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left))
         {
-            railsCount = 2;
+            sideViewsCount = 2;
         }
-        var imgHeight = railsCount * pc2ImageData.LeftRightViewHeight + pc2ImageData.TopViewHeight;
+        var imgHeight = sideViewsCount * pc2ImageData.LeftRightViewHeight + pc2ImageData.TopViewHeight;
 
         var markerCoord = imgHeight / 2.0f;
 
@@ -542,8 +542,8 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
         var yOffset = 0;
         if (pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right))
         {
-            var frontRails = _processResult.Rails.Where(r => r.Tag > 0);
-            foreach (var rail in frontRails)
+            var rightRails = _processResult.Rails.Where(r => r.Tag > 0);
+            foreach (var rail in rightRails)
             {
                 var range = rail.Range;
                 var rY = pc2ImageData.LeftRightViewHeight - range.Max.Y + yOffset;
@@ -726,24 +726,24 @@ public class RoundWoodOnVehicleProjectionsViewModel : BaseViewModel
                     mousePosition.Y <= pc2ImageData.Image.Height &&
                     pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Left))
                 {
-                    var subLevel = pc2ImageData.Image.Height - mousePosition.Y;
+                    var lowerBaseLevel = pc2ImageData.Image.Height - mousePosition.Y;
                     if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.LeftV))
                     {
-                        subLevel = pc2ImageData.LeftRightViewHeight - pc2ImageData.Image.Height + mousePosition.Y;
+                        lowerBaseLevel = pc2ImageData.LeftRightViewHeight - pc2ImageData.Image.Height + mousePosition.Y;
                     }
-                    stack.LowerBaseLevel = subLevel;
+                    stack.LowerBaseLevel = lowerBaseLevel;
                 }
                 if (_selectedMarkerDirection == MarkerDirection.Right && 
                     mousePosition.Y >= 0 && 
                     mousePosition.Y <= pc2ImageData.LeftRightViewHeight &&
                     pc2ImageData.Settings.SelectedLayoutFlags.HasFlag(SelectedLayout.Right))
                 {
-                    var subLevel = pc2ImageData.LeftRightViewHeight - mousePosition.Y;
+                    var lowerBaseLevel = pc2ImageData.LeftRightViewHeight - mousePosition.Y;
                     if (pc2ImageData.Settings.InversedLayoutFlags.HasFlag(InversedLayout.RightV))
                     {
-                        subLevel = mousePosition.Y;
+                        lowerBaseLevel = mousePosition.Y;
                     }
-                    stack.LowerBaseLevel = subLevel;
+                    stack.LowerBaseLevel = lowerBaseLevel;
                 }
             }
 
