@@ -254,7 +254,6 @@ public class MainViewModel : BaseViewModel
                 }
                 break;
             case MeasurementMode.ChipsWoodOnVehicle:
-                var viewModel = ChipsWoodOnVehicleView;
                 break;
         }
     }
@@ -286,11 +285,11 @@ public class MainViewModel : BaseViewModel
         if (File.Exists(dataTemplateFilePath))
         {
             dataHtml = File.ReadAllText(dataTemplateFilePath);
-            List<string> dHtml = new List<string>();
+            List<string> dataRows = new List<string>();
             int index = 0;
             foreach (var stack in stacks)
             {
-                dHtml.Add(dataHtml
+                dataRows.Add(dataHtml
                      .Replace("#1", (index + 1).ToString())
                      .Replace("#2", stack.Measure.WoodSort + ", " + stack.Measure.WoodSpecies)
                      .Replace("#3", stack.Measure.Width.ToString("F"))
@@ -302,9 +301,9 @@ public class MainViewModel : BaseViewModel
                 index++;
             }
             dataHtml = "";
-            if (dHtml.Count > 0)
+            if (dataRows.Count > 0)
             {
-                dataHtml = dHtml.Aggregate((a, b) => a + "\n" + b);
+                dataHtml = dataRows.Aggregate((a, b) => a + "\n" + b);
             }
         }
 
@@ -314,37 +313,37 @@ public class MainViewModel : BaseViewModel
         if (File.Exists(footerTemplateFilePath))
         {
             footerHtml = File.ReadAllText(footerTemplateFilePath);
-            List<string> fHtml = new List<string> {
+            List<string> footerParts = new List<string> {
                 footerHtml.Replace("#1",""),
                 footerHtml.Replace("#1","")
             };
             footerHtml = "";
-            if (fHtml.Count > 0)
+            if (footerParts.Count > 0)
             {
-                footerHtml = fHtml.Aggregate((a, b) => a + "\n" + b);
+                footerHtml = footerParts.Aggregate((a, b) => a + "\n" + b);
             }
         }
 
         DateTime measurementDate = DateTime.Now;
         string directory = RoundWoodOnVehicleView.MeasurementDir;
-        string appliedState = "";
         string licensePlate = "";
+        string trailerPlate = "";
         if (directory is not null)
         {
             // выбираем дату
-            if (DateTime.TryParse(Path.GetFileName(directory).Replace("_", ":"), out DateTime margDate))
+            if (DateTime.TryParse(Path.GetFileName(directory).Replace("_", ":"), out DateTime parsedDate))
             {
-                measurementDate = margDate;
+                measurementDate = parsedDate;
             }
             // выбираем гос. номер машины
             string licenseFilePath = Path.Combine(directory,
                 App.Settings.RoundWoodOnVehicleSettings.DataSettings.LicensePlateFileName);
             if (File.Exists(licenseFilePath))
             {
-                var squareMetaData = File.ReadAllLines(licenseFilePath, System.Text.Encoding.GetEncoding(1251));
-                if (squareMetaData.Any())
+                var plateLines = File.ReadAllLines(licenseFilePath, System.Text.Encoding.GetEncoding(1251));
+                if (plateLines.Any())
                 {
-                    appliedState = squareMetaData[0];
+                    licensePlate = plateLines[0];
                 }
             }
             // выбираем гос. номер прицепа
@@ -352,21 +351,21 @@ public class MainViewModel : BaseViewModel
                 App.Settings.RoundWoodOnVehicleSettings.DataSettings.TrailerPlateFileName);
             if (File.Exists(trailerFilePath))
             {
-                var squareMetaData = File.ReadAllLines(trailerFilePath, System.Text.Encoding.GetEncoding(1251));
-                if (squareMetaData.Any())
+                var plateLines = File.ReadAllLines(trailerFilePath, System.Text.Encoding.GetEncoding(1251));
+                if (plateLines.Any())
                 {
-                    licensePlate = squareMetaData[0];
+                    trailerPlate = plateLines[0];
                 }
             }
         }
 
         string fullHtml = html
             .Replace("#1", $"Протокол замера лесовоза").Replace("#2", $"{measurementDate:dd.MM.yyyy HH:mm:ss}")
-            .Replace("#3", appliedState)
+            .Replace("#3", licensePlate)
             .Replace("#4", dataHtml)
             .Replace("#5", $"{sumDenseVolume:F3}")
             .Replace("#6", footerHtml)
-            .Replace("#7", licensePlate);
+            .Replace("#7", trailerPlate);
 
         var htmlFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Report.html");
         File.WriteAllText(htmlFile, fullHtml);
@@ -399,8 +398,8 @@ public class MainViewModel : BaseViewModel
     /// </summary>
     private void OpenAbout()
     {
-        var w = new AboutView();
-        var dialogResult = w.ShowDialog();
+        var aboutView = new AboutView();
+        var dialogResult = aboutView.ShowDialog();
         if (dialogResult is true)
         {
         }

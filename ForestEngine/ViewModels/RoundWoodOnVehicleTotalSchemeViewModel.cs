@@ -57,12 +57,12 @@ namespace ForestEngine.ViewModels
 
                             OnStackSchemeSelected?.Invoke(stackData);
 
-                            int rowinx = _stacks.IndexOf(stackData);
+                            int rowIndex = _stacks.IndexOf(stackData);
 
-                            if (rowinx < 0)
+                            if (rowIndex < 0)
                                 return;
 
-                            SelectedMeasureIndex = rowinx;
+                            SelectedMeasureIndex = rowIndex;
                         }
                     }
                 }, null));
@@ -225,7 +225,7 @@ namespace ForestEngine.ViewModels
         {
             _stacks = stacks;
 
-            int selinx = SelectedMeasureIndex;
+            int selectedIndex = SelectedMeasureIndex;
 
             Measures = new ObservableCollection<DisplayedMeasureDataModel>();
 
@@ -247,9 +247,9 @@ namespace ForestEngine.ViewModels
                     });
                 }
 
-                if (selinx >= 0 && selinx < Measures.Count)
+                if (selectedIndex >= 0 && selectedIndex < Measures.Count)
                 {
-                    StackSchemeMouseDownEvent?.Execute(_stacks[selinx]);
+                    StackSchemeMouseDownEvent?.Execute(_stacks[selectedIndex]);
                 }
 
                 TotalDenseVolume = 0.0;
