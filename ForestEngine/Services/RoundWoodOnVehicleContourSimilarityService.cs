@@ -76,15 +76,15 @@ public class RoundWoodOnVehicleContourSimilarityService
 
         return
         [
-            new Vector2((float)(bl), (float)(bb)),
-            new Vector2((float)(bl), (float)(bt)),
-            new Vector2((float)(br), (float)(bt)),
-            new Vector2((float)(br), (float)(bb))
+            new Vector2((float)bl, (float)bb),
+            new Vector2((float)bl, (float)bt),
+            new Vector2((float)br, (float)bt),
+            new Vector2((float)br, (float)bb)
         ];
     }
 
     // Возвращает 4 границы: левую, правую, нижнюю и верхнюю.
-    private static (double R, double RL, double T, double TT) ComputeUBoundaries(
+    private static (double Left, double Right, double Bottom, double Top) ComputeUBoundaries(
         IReadOnlyList<Vector2> pts, int roundDecimals)
     {
         // Bounding
@@ -114,7 +114,7 @@ public class RoundWoodOnVehicleContourSimilarityService
         var btVal = WeightedMean(bTop, p=>p.Y, p => p.Y-midY +1e-9);
 
         // Нижняя граница — минимальный Y точек левой и правой границ
-        var minUnsure = bLeft
+        var bbVal = bLeft
             .Concat(bRight)
             .Select(p => p.Y)
             .DefaultIfEmpty(minY)
@@ -127,10 +127,10 @@ public class RoundWoodOnVehicleContourSimilarityService
         if (!bTop.Any())
             btVal = maxY;
         return (
-            R:  blVal,
-            RL: brVal,
-            T:  minUnsure,
-            TT: btVal);
+            Left:   blVal,
+            Right:  brVal,
+            Bottom: bbVal,
+            Top:    btVal);
     }
 
     // Взвешенное среднее

@@ -338,11 +338,8 @@ namespace ForestEngine.ViewModels
 				areaFramePen.Color = areaFrameColor;
 				areaFramePen.Style = SKPaintStyle.StrokeAndFill;
 				areaFramePen.StrokeWidth = sectionLineWidth;
-				var areaX = _averageStackCx - StackData.Measure.Width / 2;
-				var areaY = StackData.LowerBaseLevel + StackData.Measure.Height;
-
-				var sourceStartX = areaX;
-				var sourceStartY = areaY;
+				var sourceStartX = _averageStackCx - StackData.Measure.Width / 2;
+				var sourceStartY = StackData.LowerBaseLevel + StackData.Measure.Height;
 
 				int targetStartX = (int)Math.Round(TransformValue(sourceStartX, sourceRangeX1, sourceRangeX2, targetRangeX1, targetRangeX2));
 				int targetStartY = (int)Math.Round(TransformValue(sourceStartY, sourceRangeY1, sourceRangeY2, targetRangeY2, targetRangeY1));

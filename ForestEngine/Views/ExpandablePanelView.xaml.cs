@@ -29,13 +29,13 @@ namespace ForestEngine.Views {
 		}
 
 		private static void TitlePropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e) {
-			if (source is not ExpandablePanelView projectionsControl) {
+			if (source is not ExpandablePanelView expandablePanel) {
 				return;
 			}
 
 			var title = (string)e.NewValue;
 
-			if (projectionsControl.DataContext is ExpandablePanelViewModel viewModel) {
+			if (expandablePanel.DataContext is ExpandablePanelViewModel viewModel) {
 				viewModel.Title = title;
 			}
 		}

@@ -29,7 +29,7 @@ namespace ForestEngine.Views {
 		}
 
 		private static void TitlePropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e) {
-			if (source is not ModeExpandablePanelView projectionsControl) {
+			if (source is not ModeExpandablePanelView expandablePanel) {
 				return;
 			}
 
@@ -37,7 +37,7 @@ namespace ForestEngine.Views {
 
 			var title = (string)e.NewValue;
 
-			if (projectionsControl.DataContext is ModeExpandablePanelViewModel viewModel) {
+			if (expandablePanel.DataContext is ModeExpandablePanelViewModel viewModel) {
 				viewModel.Title = title;
 			}
 		}
