@@ -1,5 +1,4 @@
 using System.Windows;
-using CymeRa.WpfTools;
 using CymeRa.WpfTools.Models;
 using System.Windows.Controls;
 using System.Windows.Data;
