@@ -59,9 +59,9 @@ namespace PCLToolsCSharp
         {
             bool result = true;
             int inputCount = indata.Count;
+            outdata = new List<point_feature_info>();
             if (inputCount > 0)
             {
-                outdata = new List<point_feature_info>();
                 IntPtr ptrIndata = IntPtr.Zero;
                 IntPtr ptrOutdata = IntPtr.Zero;
                 int inputSize = Marshal.SizeOf(typeof(point_info));

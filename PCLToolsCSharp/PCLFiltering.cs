@@ -122,9 +122,9 @@ namespace PCLToolsCSharp
         public static bool RadiusOutlierFiltering(List<point_info> indata, ref List<point_info> outdata)
         {
             bool result = true;
+            outdata = new List<point_info>();
             if (indata.Count > 0)
             {
-                outdata = new List<point_info>();
                 IntPtr ptrIndata = IntPtr.Zero;
                 IntPtr ptrOutdata = IntPtr.Zero;
                 int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));
@@ -289,9 +289,9 @@ namespace PCLToolsCSharp
         public static bool StatisticalOutlierFiltering(List<point_info> indata, ref List<point_info> outdata)
         {
             bool result = true;
+            outdata = new List<point_info>();
             if (indata.Count > 0)
             {
-                outdata = new List<point_info>();
                 IntPtr ptrIndata = IntPtr.Zero;
                 IntPtr ptrOutdata = IntPtr.Zero;
                 int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));
@@ -456,9 +456,9 @@ namespace PCLToolsCSharp
         public static bool VoxelGridFiltering(List<point_info> indata, ref List<point_info> outdata)
         {
             bool result = true;
+            outdata = new List<point_info>();
             if (indata.Count > 0)
             {
-                outdata = new List<point_info>();
                 IntPtr ptrIndata = IntPtr.Zero;
                 IntPtr ptrOutdata = IntPtr.Zero;
                 int sizeOfPointInfo = Marshal.SizeOf(typeof(point_info));

@@ -167,12 +167,10 @@ namespace PCLToolsCSharp
             ref Dictionary<uint, List<PCLToolsData.point_info>> outdata)
         {
             bool re = true;
-            
+            outdata = new Dictionary<uint, List<PCLToolsData.point_info>>();
 
             if (indata.Count > 0)
             {
-                outdata = new Dictionary<uint, List<PCLToolsData.point_info>>();
-
                 IntPtr pIn = IntPtr.Zero;
                 IntPtr pOut = IntPtr.Zero;
 

@@ -98,6 +98,16 @@ public class RoundWoodTests
         Assert.True(PCLFiltering.StatisticalOutlierFiltering(input, ref output));
 
         Assert.Equal(plane, output);
+
+        // an empty cloud leaves no points of the call before in any output
+        Assert.True(PCLFiltering.StatisticalOutlierFiltering([], ref output));
+        Assert.Empty(output);
+        var normals = new List<point_feature_info> { new() };
+        Assert.True(PCLFeatures.GetNormals([], ref normals));
+        Assert.Empty(normals);
+        var regions = new Dictionary<uint, List<point_info>> { [0] = output };
+        Assert.True(PCLSegmentation.RegionSegment([], ref regions));
+        Assert.Empty(regions);
     }
 
     [Fact]
