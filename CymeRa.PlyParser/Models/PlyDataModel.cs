@@ -39,7 +39,7 @@ namespace CymeRa.PlyParser.Models
                 }
 
                 // Обеспечиваем корректную позицию после чтения заголовка
-                var headerSize = CalculateHeaderSize(Header);
+                var headerSize = CalculateHeaderSize(fileStream);
                 fileStream.Seek(headerSize, SeekOrigin.Begin);
                 
                 // Переходим к бинарным данным
@@ -170,30 +170,28 @@ namespace CymeRa.PlyParser.Models
             return (int)Math.Min(count, remaining / recordSize);
         }
 
-        private long CalculateHeaderSize(PlyHeaderModel header)
+        // Размер заголовка в файле: до конца строки end_header, с её переводом строки (\n или \r\n)
+        private static long CalculateHeaderSize(FileStream fileStream)
         {
-            var headerBuilder = new StringBuilder();
-            headerBuilder.AppendLine(Signature);
-            headerBuilder.AppendLine($"format {header.Format} {header.Version}");
-            foreach (var element in header.Elements)
+            fileStream.Seek(0, SeekOrigin.Begin);
+            var lineBuilder = new StringBuilder();
+            int b;
+            while ((b = fileStream.ReadByte()) != -1)
             {
-                headerBuilder.AppendLine($"element {element.Name} {element.Count}");
-                foreach (var prop in element.Properties)
+                if (b != '\n')
                 {
-                    if (prop.Type == "list")
-                    {
-                        headerBuilder.AppendLine($"property list {prop.CountType} {prop.ItemType} {prop.Name}");
-                    }
-                    else
-                    {
-                        headerBuilder.AppendLine($"property {prop.Type} {prop.Name}");
-                    }
+                    lineBuilder.Append((char)b);
+                }
+                else if (lineBuilder.ToString().TrimEnd('\r') == "end_header")
+                {
+                    break;
+                }
+                else
+                {
+                    lineBuilder.Clear();
                 }
             }
-            headerBuilder.AppendLine("end_header");
-            var headerString = headerBuilder.ToString()
-                .Replace("\r", "");
-            return Encoding.ASCII.GetByteCount(headerString);
+            return fileStream.Position;
         }
 
         public object Clone()

@@ -53,6 +53,10 @@ namespace CymeRa.PlyParser.Models
                                 new PlyPropertyModel { Name = parts[2], Type = parts[1] });
                         }
                     }
+                    else if (line.StartsWith("comment") || line.StartsWith("obj_info"))
+                    {
+                        continue;
+                    }
                     else if (line == "end_header")
                     {
                         return true;

@@ -42,6 +42,14 @@ public class PlyParserTests : IDisposable
         Assert.Equal(ply.Vertices.Select(v => (v.X, v.Y, v.Z, v.Red)), again!.Vertices.Select(v => (v.X, v.Y, v.Z, v.Red)));
     }
 
+    [Fact]
+    public void ReadsAHeaderWithCommentsAndWindowsLineEnds()
+    {
+        var head = ("ply\ncomment made by the scanner\nobj_info truck 0001\n" + Header).Replace("\n", "\r\n");
+        Assert.True(new PlyParserModel(Write(head, 2)).Parse(out var ply));
+        Assert.Equal(new[] { (1.5f, 2f, 3f, 1f), (3f, 4f, 6f, 1f) }, ply!.Vertices.Select(v => (v.X, v.Y, v.Z, v.Nz)));
+    }
+
     [Theory]
     [InlineData("plx\n" + Header, 2, "Wrong signature error")]
     [InlineData("ply\nfoo\n" + Header, 2, "Неизвестная строка заголовка: foo")]
