@@ -105,10 +105,10 @@ public partial class App : Application
         LogManager.Setup().LoadConfiguration(builder =>
         {
             builder.ForLogger().FilterMinLevel(LogLevel.Info).WriteToColoredConsole(
-                layout: "${date:format=yy-MM-dd HH\\:MM\\:ss}|${message}");
+                layout: "${date:format=yy-MM-dd HH\\:mm\\:ss}|${message}");
             builder.ForLogger().FilterMinLevel(LogLevel.Info).WriteToFile(
                 fileName: "${basedir}/Logs/${shortdate}.txt",
-                layout: "${date:format=yy-MM-dd HH\\:MM\\:ss}|${processname}|${level}|${message}");
+                layout: "${date:format=yy-MM-dd HH\\:mm\\:ss}|${processname}|${level}|${message}");
         });
 
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
@@ -135,7 +135,8 @@ public partial class App : Application
             CommandLineLaunch = true;
 
             Parser.Default.ParseArguments<Options>(e.Args)
-                                .WithParsed<Options>(o => { Options = o; });
+                                .WithParsed<Options>(o => { Options = o; })
+                                .WithNotParsed(errors => { Options = null; });
 
             if (Options == null)
             {

@@ -269,7 +269,7 @@ namespace ForestEngine.ViewModels
 			var targetRangeY1 = 0 + outerOffset;
 			var targetRangeY2 = imageHeight - outerOffset;
 
-			SKBitmap bitmap = new(imageWidth, imageHeight, false);
+			using SKBitmap bitmap = new(imageWidth, imageHeight, false);
 			using var canvas = new SKCanvas(bitmap);
 			using var sourcePen = new SKPaint();
 			using var widthSectionPen = new SKPaint();

@@ -551,15 +551,17 @@ namespace ForestEngine.ViewModels
             if (UseNeuroMarkup)
             {
                 stackBounds = GetStacksByNeuroMarkup(markupPath);
-                Range3Model boundingBox = SharedGeometry.GetBoundingBox(_initialVertices);
+                // облако нормализовано от рамки отфильтрованного облака, ось Z может быть обращена
+                Range3Model boundingBox = SharedGeometry.GetBoundingBox(_filteredVertices);
+                bool invertAxisZ = _settings.PreProcessingSettings.InvertAxisZ;
                 SetProgress();
 
                 foreach (var stackBound in stackBounds)
                 {
                     stackRanges.Add(new StackRangeModel
                     {
-                        Min = stackBound.Min.Z - boundingBox.Min.Z,
-                        Max = stackBound.Max.Z - boundingBox.Min.Z
+                        Min = invertAxisZ ? boundingBox.Max.Z - stackBound.Max.Z : stackBound.Min.Z - boundingBox.Min.Z,
+                        Max = invertAxisZ ? boundingBox.Max.Z - stackBound.Min.Z : stackBound.Max.Z - boundingBox.Min.Z
                     });
 
                     lowerBaseResults.Add(new LowerBaseCalculatorOutputModel
@@ -880,7 +882,8 @@ namespace ForestEngine.ViewModels
                 if (success) ConvertPclToContours(pclOutputPoints, ref output);
             }
 
-            return output;
+            // фильтр не отработал: облако остаётся без фильтрации
+            return output.Any() ? output : inputPoints;
         }
 
         /// <summary>
@@ -1029,7 +1032,11 @@ namespace ForestEngine.ViewModels
             {
                 List<Vector3> outlineContour = GetOutlineVertices(plateVertices);
                 foreach (Vector3 outlineVertex in outlineContour)
-                    result.Add(preNormalizedCloudDictionary[outlineVertex].Origin);
+                    result.Add(new ColoredVector3
+                    {
+                        Vector = outlineVertex,
+                        Color = preNormalizedCloudDictionary[outlineVertex].Origin.Color
+                    });
             }
             
             return result;
@@ -1413,19 +1420,17 @@ namespace ForestEngine.ViewModels
                     index++;
                     float value = vertex.X;
                     float height = vertex.Y;
-                    if (value > studyMax) studyMax = value;
-                    if (value < studyMin) studyMin = value;
-
-                    if ((height - studyValue).CompareTo(step) <= 0 && index != count - 1)
-                        continue;
-
-                    section.X = studyMin;
-                    section.Width = (studyMax - studyMin);
-                    if (index < count - 1)
+                    // точка следующего сечения в это сечение не входит
+                    if ((height - studyValue).CompareTo(step) > 0)
                     {
                         index--;
                         break;
                     }
+
+                    if (value > studyMax) studyMax = value;
+                    if (value < studyMin) studyMin = value;
+                    section.X = studyMin;
+                    section.Width = (studyMax - studyMin);
                 }
 
                 sections.Add(section);
@@ -1458,18 +1463,16 @@ namespace ForestEngine.ViewModels
                     index++;
                     float value = vertex.X;
                     float height = vertex.Y;
-                    if (height > studyMax) studyMax = height;
-
-                    if ((value - studyValue).CompareTo(step) <= 0 && index != count - 1)
-                        continue;
-
-                    section.Y = studyMax;
-                    section.Height = (studyMax - lowerBaseValue);
-                    if (index < count - 1)
+                    // точка следующего сечения в это сечение не входит
+                    if ((value - studyValue).CompareTo(step) > 0)
                     {
                         index--;
                         break;
                     }
+
+                    if (height > studyMax) studyMax = height;
+                    section.Y = studyMax;
+                    section.Height = (studyMax - lowerBaseValue);
                 }
 
                 sections.Add(section);
@@ -1505,7 +1508,7 @@ namespace ForestEngine.ViewModels
             int index = ProcessResult.Stacks.IndexOf(stackData);
             if (index < 0) return;
             if (AreaSchemeView != null)
-                AreaSchemeView.SetData(_measuredStackContours[index], stackData);
+                AreaSchemeView.SetData(_measuredStackContours.GetValueOrDefault(index, []), stackData);
 
             if (TotalSchemeView is { StackSchemes: not null } && TotalSchemeView.StackSchemes.Any())
             {

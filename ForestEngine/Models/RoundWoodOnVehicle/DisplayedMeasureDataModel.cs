@@ -52,6 +52,7 @@ public class DisplayedMeasureDataModel: INotifyPropertyChanged, ICloneable
         {
             _width = Math.Round(value, 2);
             OnPropertyChanged(nameof(Width));
+            OnPropertyChanged(nameof(Area));
         }
     }
 
@@ -63,6 +64,7 @@ public class DisplayedMeasureDataModel: INotifyPropertyChanged, ICloneable
         {
             _height = Math.Round(value, 2);
             OnPropertyChanged(nameof(Height));
+            OnPropertyChanged(nameof(Area));
         }
     }
 
@@ -88,6 +90,7 @@ public class DisplayedMeasureDataModel: INotifyPropertyChanged, ICloneable
         {
             _volume = value;
             OnPropertyChanged(nameof(Volume));
+            OnPropertyChanged(nameof(DenseVolume));
         }
     }
 
@@ -99,6 +102,7 @@ public class DisplayedMeasureDataModel: INotifyPropertyChanged, ICloneable
         {
             _kpd = Math.Round(value, 2);
             OnPropertyChanged(nameof(Kpd));
+            OnPropertyChanged(nameof(DenseVolume));
         }
     }
 
