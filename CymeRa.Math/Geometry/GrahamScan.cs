@@ -17,7 +17,7 @@ namespace CymeRa.Math.Geometry
       if (startVertex != null)
         currentVertex = startVertex.Value;
       else
-        currentVertex = vertices.Where(p => p.X == vertices.Min(min => min.X)).First();
+        currentVertex = vertices.OrderBy(p => p.X).ThenBy(p => p.Y).First(); // левый нижний угол лежит на оболочке и при равных X
       Vector2 nextVertex;
       do
       {
@@ -26,11 +26,14 @@ namespace CymeRa.Math.Geometry
         nextVertex = vertices[0];
         for (int i = 1; i < vertices.Count; i++)
         {
-          if (currentVertex == nextVertex || Orientation(currentVertex, nextVertex, vertices[i]) < 0)
+          int orientation = Orientation(currentVertex, nextVertex, vertices[i]);
+          // из точек на одной прямой берём дальнюю: следующий угол, а не точку на ребре
+          if (currentVertex == nextVertex || orientation < 0 ||
+              orientation == 0 && Vector2.DistanceSquared(currentVertex, vertices[i]) > Vector2.DistanceSquared(currentVertex, nextVertex))
             nextVertex = vertices[i];
         }
         currentVertex = nextVertex;
-      } while (nextVertex != result[0]);
+      } while (!result.Contains(nextVertex)); // начало не на оболочке: обход замыкается без него
 
       return result;
     }

@@ -24,8 +24,8 @@ namespace CymeRa.Math.Interpolation
             var p0 = sortedPoints[i - 1];
             var p1 = sortedPoints[i];
             int numberOfMissedSteps = (int)((p1.X - p0.X) / step);
-            var x0 = (int)(p0.X / step) * step + step;
-            var x1 = (int)(p1.X / step) * step - step;
+            var x0 = System.Math.Floor(p0.X / step) * step + step;
+            var x1 = System.Math.Ceiling(p1.X / step) * step - step;
             if (numberOfMissedSteps < _minNoFilledNumberOfSteps && _minNoFilledNumberOfSteps > 0)
             {
               for (var x = x0; x <= x1; x += step)

@@ -1,3 +1,4 @@
+using System.Numerics;
 using System.Xml.Serialization;
 using CymeRa.Math;
 using CymeRa.Math.Contours;
@@ -24,6 +25,20 @@ public class MathTests
         var result = new LinearGapFiller(5).Interpolate(points).ToList();
         Assert.Equal(Enumerable.Range(0, 14).Select(x => (double)x), result.Select(p => p.X));
         Assert.Equal(new double[] { 0, 1, 2, 3, 3, 3, 3, 3, 3, 13, 13, 13, 13, 13 }, result.Select(p => p.Y));
+
+        // X off the step grid and below zero: every step between the points is filled
+        var offGrid = new LinearGapFiller(5).Interpolate([new Point2D<double>(-2.5, 0), new Point2D<double>(1.5, 4)]).ToList();
+        Assert.Equal(new[] { -2.5, -2, -1, 0, 1, 1.5 }, offGrid.Select(p => p.X));
+        Assert.Equal(new[] { 0, 0.5, 1.5, 2.5, 3.5, 4 }, offGrid.Select(p => p.Y));
+    }
+
+    [Fact]
+    public void ConvexHullSkipsPointsOnItsEdgesAndEndsFromAnyStart()
+    {
+        Assert.Equal(new Vector2[] { new(0, 1), new(2, 1) }, GrahamScan.ComputeConvexHull([new(1, 1), new(2, 1), new(0, 1)]));
+        List<Vector2> square = [new(0, 1), new(0, 0), new(0, 2), new(2, 0), new(2, 2), new(1, 1), new(1, 0)];
+        Assert.Equal(new Vector2[] { new(0, 0), new(0, 2), new(2, 2), new(2, 0) }, GrahamScan.ComputeConvexHull(square));
+        Assert.Equal(new Vector2[] { new(1, 1), new(2, 2), new(2, 0), new(0, 0), new(0, 2) }, GrahamScan.ComputeConvexHull(square, new Vector2(1, 1)));
     }
 
     [Fact]
