@@ -271,6 +271,7 @@ namespace CymeRa.WpfTools.Controls
 
             if (items.Count == 0)
             {
+                SetCurrentValue(SelectedRowIndexProperty, -1);
                 return;
             }
 

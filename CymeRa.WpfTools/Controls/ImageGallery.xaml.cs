@@ -164,7 +164,8 @@ public partial class ImageGallery : UserControl, INotifyPropertyChanged
             bitmap.EndInit();
             bitmap.Freeze();
 
-            var tempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+            // one temporary copy per image: opening it again overwrites it
+            var tempPath = Path.Combine(Path.GetTempPath(), "ImageGallery_" + Path.GetFileNameWithoutExtension(imagePath) + ".jpg");
             var encoder = new JpegBitmapEncoder { QualityLevel = 90 };
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
             using (var fs = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.None))

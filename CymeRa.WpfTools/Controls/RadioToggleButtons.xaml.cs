@@ -301,12 +301,8 @@ public partial class RadioToggleButtons : UserControl
             return;
         }
 
+        // an index outside the buttons (-1) clears the selection
         var index = (int)e.NewValue;
-        if (index < 0 || index >= control.ButtonsPanel.Children.Count)
-        {
-            return;
-        }
-
         int buttonIndex = 0;
         foreach (object child in control.ButtonsPanel.Children)
         {
@@ -454,7 +450,10 @@ public partial class RadioToggleButtons : UserControl
         {
             if (child is Button button)
             {
-                button.Foreground = brush;
+                if (control.ButtonsPanel.Children.IndexOf(button) != control.SelectedOptionIndex)
+                {
+                    button.Foreground = brush;
+                }
             }
         }
     }

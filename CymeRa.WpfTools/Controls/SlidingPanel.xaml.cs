@@ -176,7 +176,8 @@ public partial class SlidingPanel : UserControl
 
     private void UpdateWidthForCurrentState()
     {
-        double collapsedWidth = Math.Max(ToggleButtonWidth, 1);
+        double collapsedWidth = Math.Max(CollapsedWidth, ToggleButtonWidth);
+        BeginAnimation(WidthProperty, null); // else the value an animation holds overrides Width
         Width = IsOpen ? _openWidth : collapsedWidth;
     }
 
@@ -192,8 +193,6 @@ public partial class SlidingPanel : UserControl
             return;
         }
 
-        panel.CollapsedWidth = (double)e.NewValue;
-
         if (!panel.IsOpen)
         {
             panel.UpdateWidthForCurrentState();
@@ -206,7 +205,7 @@ public partial class SlidingPanel : UserControl
         // Use the actual displayed width as the "from" point so rapid clicks
         // retarget smoothly instead of jumping to a stale opposite value.
         double fromWidth = ActualWidth;
-        double collapsedWidth = Math.Max(ToggleButtonWidth, 1);
+        double collapsedWidth = Math.Max(CollapsedWidth, ToggleButtonWidth);
         double toWidth = isOpen ? _openWidth : collapsedWidth;
 
         var animation = new DoubleAnimation

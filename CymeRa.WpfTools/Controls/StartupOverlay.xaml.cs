@@ -112,6 +112,8 @@ namespace CymeRa.WpfTools.Controls
                 Interval = ImageChangeInterval,
             };
             _imageTimer.Tick += OnImageTimerTick;
+            Unloaded += (s, e) => _imageTimer.Stop();
+            Loaded += (s, e) => { if (_loadedImages.Count > 0) _imageTimer.Start(); };
         }
 
         /// <summary>

@@ -47,6 +47,7 @@ namespace CymeRa.WpfTools.DependencyExtensions
                 if (strStore != null) // we only support property of type string, we want to avoid situation
                                       // where this property is being bound to something without knowing what this odject is
                 {
+                    contentControl.DataContextChanged -= WindowOnDataContextChanged;
                     contentControl.DataContextChanged += WindowOnDataContextChanged; // register data changed such
                                                                                      // that when data changes, we re-evaluate this code
 
@@ -61,6 +62,8 @@ namespace CymeRa.WpfTools.DependencyExtensions
             var contentControl = sender as ContentControl;
             if (contentControl != null)
             {
+                if (e.OldValue is BaseViewModel oldViewModel)
+                    contentControl.Loaded -= oldViewModel.MainWindowLoaded;
                 if (e.NewValue is BaseViewModel viewModel)
                     ProcessStoreAttribute(contentControl, viewModel, GetStore(contentControl) as string);
             }
@@ -84,12 +87,14 @@ namespace CymeRa.WpfTools.DependencyExtensions
 
                         UserDataStorage.LoadUserData(prop);
 
+                        contentControl.Loaded -= viewModel.MainWindowLoaded;
                         contentControl.Loaded += viewModel.MainWindowLoaded; // this will restore user data
 
                         var window = contentControl as Window;
                         if (window != null)
                         {
-                            window.Closing += (d, e) => viewModel.MainWindowClosing(window, e);
+                            // a view model that is no longer the DataContext stores nothing
+                            window.Closing += (d, e) => { if (window.DataContext == viewModel) viewModel.MainWindowClosing(window, e); };
 
                             if (hasSavedData)
                             {
@@ -144,11 +149,11 @@ namespace CymeRa.WpfTools.DependencyExtensions
                                 {
                                     w = Window.GetWindow(contentControl);
                                     if (w != null)
-                                        w.Closing += (d, e) => viewModel.MainWindowClosing(w, e);
+                                        w.Closing += (d, e) => { if (contentControl.DataContext == viewModel) viewModel.MainWindowClosing(w, e); };
                                 };
                             }
                             else
-                                w.Closing += (d, e) => viewModel.MainWindowClosing(w, e);
+                                w.Closing += (d, e) => { if (contentControl.DataContext == viewModel) viewModel.MainWindowClosing(w, e); };
                         }
                     }
                 }
