@@ -505,7 +505,7 @@ public class Pc2ImageModel
                     else
                         depths.Add(key2, new Pc2ImageDepthModel() { GridX = xi, GridY = yj, Depth = dij });
 
-                    if (xi >= 0 && xi < maxX && yj >= 0 && yj < maxY) // no surrounded pixels set to 0
+                    if (xi >= 0 && xi <= maxX && yj >= 0 && yj <= maxY) // no surrounded pixels set to 0
                     {
                         if (dij > maxDepth)
                             maxDepth = dij;

@@ -25,5 +25,12 @@ public class ImageTests
         Assert.Equal(1489 - 230 + 1, output.Image.Width);
         Assert.Equal(300 - 125 + 1, output.Image.Height);
         Assert.Equal(SkiaSharp.SKColors.Red, output.Image.GetPixel(0, 300 - 150));
+
+        // the depth shading keeps the last column's own depth: its edge stands 4 cm in front of the face behind it
+        var edge = Enumerable.Range(0, 11).SelectMany(z => Enumerable.Range(0, 11).Select(y => new Vector3(z == 10 ? 0 : 4, y, z)))
+            .Append(new Vector3(20, 0, 0)).Select(v => new ColoredVector3 { Vector = v, Color = Color.Red }).ToList();
+        new Pc2ImageModel(new Pc2ImageSettingsModel { SelectedLayoutFlags = SelectedLayout.Left, InversedLayoutFlags = InversedLayout.None, SmoothDepthGradient = true, UseDepthGradient = true })
+            .Convert(edge, out var shaded);
+        Assert.Equal(SkiaSharp.SKColors.White, shaded.Image!.GetPixel(10, 5));
     }
 }
