@@ -36,7 +36,7 @@ public class HistogramModel
             var index = item.Index;            
             result.Add(new HistogramItemModel()
             {
-                Value = new(itemPoint.X, (itemPoint.Y - Min) / (Max - Min)),
+                Value = new(itemPoint.X, Max > Min ? (itemPoint.Y - Min) / (Max - Min) : 0),
                 Index = index,
             });
         }

@@ -1,4 +1,5 @@
 using System.Numerics;
+using CymeRa.Math.Geometry;
 using ForestEngine.Shared.Models;
 using ForestEngine.Shared.Models.RoundWoodOnVehicle;
 using ForestEngine.Shared.Models.Settings.RoundWoodOnVehicle;
@@ -123,6 +124,8 @@ public class RoundWoodTests
         Assert.Equal(150, output.Value, 0.5);
         Assert.Equal(Enumerable.Range(0, 440).Select(z => (float)z), output.MinSideHistogram.Items.Select(i => i.Value.X));
         Assert.Equal(Enumerable.Range(0, 400).Select(z => (float)z), output.MaxSideHistogram.Items.Select(i => i.Value.X));
+        // one bar left after a cut normalizes to 0, not NaN
+        Assert.Equal(0, Assert.Single(output.MinSideHistogram.CutByRange(new RangeModel { Min = 0, Max = 0 }).Normalize()).Value.Y);
     }
 
     [Fact]
@@ -157,5 +160,11 @@ public class RoundWoodTests
         Assert.Equal(2, output.MinSideBounds.Count);
         Assert.Equal(2, output.MaxSideBounds.Count);
         Assert.All(output.MinSideBounds.Concat(output.MaxSideBounds), b => Assert.True(b.Min.Z % 200 < 10 && b.Max.Z % 200 < 10));
+
+        // a stake in the last layers of a cloud: its last layer is fitted too
+        var endingOnAStake = stack.Where(v => v.Z < 210).Select(v => v with { Z = MathF.Floor(v.Z) }).ToList();
+        new RailRecognizer(new RailRecognizerSettingsModel()).Recognize(endingOnAStake, out output);
+        Assert.Equal(209, output.MinSideBounds[^1].Max.Z);
+        Assert.Equal(209, output.MaxSideBounds[^1].Max.Z);
     }
 }

@@ -96,7 +96,8 @@ namespace ForestEngine.Shared.Services.RoundWoodOnVehicle
             Dictionary<int, Vector2> sidePoints = new Dictionary<int, Vector2>();
             float maxZ = 0;
             bool first = true;
-            foreach (Vector3 v in inputPoints)
+            // точка за последним слоем: на ней подгоняется и сам последний слой
+            foreach (Vector3 v in inputPoints.Append(new Vector3(0, 0, float.MaxValue)))
             {
                 float x = v.X;
                 float y = v.Y;
