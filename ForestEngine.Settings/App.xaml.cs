@@ -71,10 +71,10 @@ namespace ForestEngine.Settings
                                                  {
                                                      builder.ForLogger().FilterMinLevel(LogLevel.Info)
                                                             .WriteToColoredConsole(
-                                                             layout: "${date:format=yy-MM-dd HH\\:MM\\:ss}|${message}");
+                                                             layout: "${date:format=yy-MM-dd HH\\:mm\\:ss}|${message}");
                                                      builder.ForLogger().FilterMinLevel(LogLevel.Info)
                                                             .WriteToFile("${basedir}/Logs/${shortdate}.txt",
-                                                                         "${date:format=yy-MM-dd HH\\:MM\\:ss}|${processname}|${level}|${message}");
+                                                                         "${date:format=yy-MM-dd HH\\:mm\\:ss}|${processname}|${level}|${message}");
                                                  });
         }
 
