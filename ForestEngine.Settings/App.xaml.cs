@@ -138,8 +138,12 @@ namespace ForestEngine.Settings
                 return;
 
             _logger.Info("Storing settings...");
-            new SettingsServiceModel<SettingsModel>(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SharedConstants.SettingsFileName))
-                .Save(Settings);
+            if (!new SettingsServiceModel<SettingsModel>(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SharedConstants.SettingsFileName))
+                .Save(Settings))
+            {
+                _logger.Error("Settings have not been stored.");
+                return;
+            }
 
             _logger.Info("Settings have been stored.");
         }

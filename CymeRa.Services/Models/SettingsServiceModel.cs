@@ -52,9 +52,10 @@ namespace CymeRa.Services.Models
         /// Serializes the <typeparamref name="T"/> instance to the settings path.
         /// </summary>
         /// <param name="settings">The variable of type T to save (i.e., saves from).</param>
-        public void Save(T settings)
+        /// <returns><see langword="true"/> if the file was written, <see langword="false"/> otherwise.</returns>
+        public bool Save(T settings)
         {
-            XmlHelperModel<T>.SaveToFile(_settingsPath, settings);
+            return XmlHelperModel<T>.SaveToFile(_settingsPath, settings);
         }
     }
 

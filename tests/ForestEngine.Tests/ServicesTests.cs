@@ -68,11 +68,13 @@ public class ServicesTests : IDisposable
         var service = new SettingsServiceModel<SettingsModel>(path);
         var settings = new SettingsModel();
         settings.RoundWoodOnVehicleSettings.StackSptitterSettings.NominalLengths = "300,500";
-        service.Save(settings);
+        Assert.True(service.Save(settings));
 
         var loaded = new SettingsModel();
         service.Load(ref loaded);
         Assert.Equal("300,500", loaded.RoundWoodOnVehicleSettings.StackSptitterSettings.NominalLengths);
+        using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None)) // a locked file is not saved, and the caller hears of it
+            Assert.False(service.Save(settings));
     }
 
     [Fact]
